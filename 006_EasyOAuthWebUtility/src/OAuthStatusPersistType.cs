@@ -1,0 +1,8 @@
+namespace EasyOAuth.WebUtility
+{
+    public enum OAuthStatusPersistType
+    {
+        Session,
+        Database
+    }
+}
