@@ -183,7 +183,7 @@ namespace EasyOAuth.Core
         #endregion
 
         #region Obtain request token
-        private void ObtainRequestToken()
+        protected void ObtainRequestToken()
         {
             #region Initialize parameter
             RegisterOAuthParameters();

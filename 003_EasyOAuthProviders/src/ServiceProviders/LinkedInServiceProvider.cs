@@ -14,13 +14,14 @@ namespace EasyOAuth.Providers.ServiceProviders
         /// RequestTokenUrl ("https://api.linkedin.com/uas/oauth/requestToken"),
         /// VerifierUrl ("https://api.linkedin.com/uas/oauth/authenticate"),
         /// AccessTokenUrl ("https://api.linkedin.com/uas/oauth/accessToken"),
-        /// ObtainProfileUrl ("http://api.linkedin.com/v1/people/~")
+        /// ObtainProfileUrl ("https://api.linkedin.com/v1/people/~:(id,first-name,last-name)"), whose field selector
+        /// asks for the id that the clients read
         /// </remarks>
         public LinkedInServiceProvider() : base(typeof(LinkedInServiceProvider), Core.OAuthSignatureMethods.HMACSHA1,
             "https://api.linkedin.com/uas/oauth/requestToken",
             "https://api.linkedin.com/uas/oauth/authenticate", 
             "https://api.linkedin.com/uas/oauth/accessToken",
-            "http://api.linkedin.com/v1/people/~")
+            "https://api.linkedin.com/v1/people/~:(id,first-name,last-name)")
         { 
 
         }

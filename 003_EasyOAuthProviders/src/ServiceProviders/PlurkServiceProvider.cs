@@ -8,7 +8,7 @@ namespace EasyOAuth.Providers.ServiceProviders
     public class PlurkServiceProvider : OAuthV1ServiceProviderDescription
     {
         public PlurkServiceProvider()
-            : base(typeof(PlurkServiceProvider), OAuthSignatureMethods.HmacSha1, "https://www.plurk.com/OAuth/request_token", "https://www.plurk.com/OAuth/authorize", "https://www.plurk.com/OAuth/access_token", "https://www.plurk.com/APP/Profile/getOwnProfile")
+            : base(typeof(PlurkServiceProvider), OAuthSignatureMethods.HMACSHA1, "https://www.plurk.com/OAuth/request_token", "https://www.plurk.com/OAuth/authorize", "https://www.plurk.com/OAuth/access_token", "https://www.plurk.com/APP/Profile/getOwnProfile")
         {
         }
 
