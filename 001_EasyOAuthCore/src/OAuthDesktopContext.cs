@@ -67,7 +67,7 @@ namespace EasyOAuth.Core
                     _oauthClientV1.VerifyAuthentication();
                     break;
                 case OAuthVersion.V2:
-                    _oauthClientV1.VerifyAuthentication();
+                    _oauthClientV2.VerifyAuthentication();
                     break;
             }
         }

@@ -142,15 +142,15 @@ namespace EasyOAuth.Core
         }
 
         /// <summary>
-        /// Constructor arguments are passed as (description, callback URL, scope, consumer key), so
-        /// the client type needs a public constructor with that exact order.
+        /// Constructor arguments are passed as (description, consumer key, consumer secret, scope), the
+        /// order of the desktop v2.0 clients; no secret is known here, so it is passed as null.
         /// </summary>
         public static OAuthDesktopClientV2 CreateProviderForOAuthV2(OAuthV2ServiceProviderDescription ServiceProviderDescription,
             string CallbackUrl, string ConsumerKey, string Scope)
         {
             OAuthDesktopClientV2 Provider = (OAuthDesktopClientV2)Activator.CreateInstance(
                 ServiceProviderDescription.ServiceProviderType, 
-                    new object[] { ServiceProviderDescription, CallbackUrl, Scope, ConsumerKey });
+                    new object[] { ServiceProviderDescription, ConsumerKey, null, Scope });
             return Provider;
         }
     }

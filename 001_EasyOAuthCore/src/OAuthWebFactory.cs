@@ -110,9 +110,9 @@ namespace EasyOAuth.Core
 
         public static OAuthWebClientV2 CreateProviderForOAuthV2(OAuthV2ServiceProviderDescription ServiceProviderDescription,
                     string CallbackUrl, string ConsumerKey, string ConsumerSecret, string Scope) {
-            // The argument order here is description, callback, scope, key, secret, which differs
-            // from V1; a V2 subclass constructor must match it.
-            OAuthWebClientV2 oauthClient = (OAuthWebClientV2)Activator.CreateInstance(ServiceProviderDescription.ServiceProviderType, new object[] {ServiceProviderDescription, CallbackUrl, Scope, ConsumerKey, ConsumerSecret });
+            // The argument order is description, callback, key, secret, scope, that of the web V2
+            // clients.
+            OAuthWebClientV2 oauthClient = (OAuthWebClientV2)Activator.CreateInstance(ServiceProviderDescription.ServiceProviderType, new object[] {ServiceProviderDescription, CallbackUrl, ConsumerKey, ConsumerSecret, Scope });
             return oauthClient;
         }
     }

@@ -265,8 +265,9 @@ namespace EasyOAuth.DesktopConsent
         private void cmdAuthorize_Click(object sender, EventArgs e)
         {
             // Recorded before the PIN check, so it is set even when an empty PIN keeps the dialog
-            // open. Url is null if no page has loaded yet, and ToString would then throw.
-            this.FinalBrowserUrl = this.wbConsentBrowser.Url.ToString();
+            // open. Url is null while no page has loaded; FinalBrowserUrl then keeps what was set.
+            if (this.wbConsentBrowser.Url != null)
+                this.FinalBrowserUrl = this.wbConsentBrowser.Url.ToString();
             // A disabled PIN box means no code is wanted, so Authorize closes with OK and leaves
             // AuthorizationToken unset.
             if (this.txtPINCode.Enabled)

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Configuration;
+using System.Linq;
+using System.Reflection;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using System.Windows.Forms;
+using EasyOAuth.DesktopConsent;
+
+// The consent dialog, the stand-in's state and the configuration system are shared by the tests.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// What a user does in a browser and in the consent dialog, against the provider stand-in that
+    /// tests/run.sh starts (the test process has http_proxy pointed at it).
+    /// </summary>
+    internal static class StandIn
+    {
+        private static readonly FieldInfo ConfigSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+        private static readonly object AppConfig = ConfigSystem.GetValue(null);
+
+        /// <summary>
+        /// Under Mono, System.Web (HttpUtility, a web request) installs its own configuration
+        /// system, which finds no web.config outside a host: each test starts with the test's
+        /// App.config put back.
+        /// </summary>
+        public static void KeepAppConfig()
+        {
+            ConfigSystem.SetValue(null, AppConfig);
+        }
+
+        /// <summary>Opens a page without following redirects; returns the Location or the body.</summary>
+        public static string Open(string Url)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
+            request.AllowAutoRedirect = false;
+            try
+            {
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    return response.Headers["Location"] ?? new StreamReader(response.GetResponseStream()).ReadToEnd();
+            }
+            catch (WebException error)
+            {
+                return new StreamReader(error.Response.GetResponseStream()).ReadToEnd();
+            }
+        }
+
+        /// <summary>The PIN that the authorize page shows for an "oob" request token.</summary>
+        public static string Pin(string VerifierUrl, string RequestToken)
+        {
+            return Regex.Match(Open(VerifierUrl + "?oauth_token=" + RequestToken), "id=\"pin\">(\\d+)<").Groups[1].Value;
+        }
+
+        /// <summary>
+        /// Runs Begin inside a web request of its own and returns where its Response.Redirect
+        /// points; the test's App.config is put back afterwards.
+        /// </summary>
+        public static string Redirect(Action Begin)
+        {
+            // The application paths that an ASP.NET host would give; Response.Redirect reads them.
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1:8005/Default.aspx", ""), new HttpResponse(new StringWriter()));
+            try
+            {
+                Begin();
+                return HttpContext.Current.Response.RedirectLocation;
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                KeepAppConfig();
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+        }
+
+        /// <summary>
+        /// Waits on another thread for the consent dialog that SignIn opens, then runs Act on the
+        /// dialog's thread; returns once SignIn has returned.
+        /// </summary>
+        public static void WithConsent(Action SignIn, Func<AuthorizeConsentForm, Action> Prepare)
+        {
+            Thread driver = new Thread(() =>
+            {
+                AuthorizeConsentForm form = null;
+                for (int i = 0; i < 200 && form == null; i++, Thread.Sleep(50))
+                    form = Application.OpenForms.OfType<AuthorizeConsentForm>().FirstOrDefault(f => f.IsHandleCreated);
+                try
+                {
+                    form.BeginInvoke(Prepare(form));
+                }
+                catch (Exception error)
+                {
+                    Console.Error.WriteLine(error);
+                }
+            });
+            driver.Start();
+            SignIn();
+            driver.Join();
+        }
+
+        public static void TypeAndAuthorize(AuthorizeConsentForm Form, string Pin)
+        {
+            Form.Controls.Find("txtPINCode", true)[0].Text = Pin;
+            ((Button)Form.Controls.Find("cmdAuthorize", true)[0]).PerformClick();
+        }
+    }
+}
