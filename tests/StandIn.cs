@@ -97,6 +97,7 @@ namespace Security.Tests
                 catch (Exception error)
                 {
                     Console.Error.WriteLine(error);
+                    form.BeginInvoke((Action)form.Close);
                 }
             });
             driver.Start();

@@ -16,7 +16,7 @@ hosts="api.twitter.com www.google.com www.googleapis.com www-opensocial.googleus
  api.flickr.com www.flickr.com"
 if [ ! -f "$state/server.pem" ]; then
     san=$(for h in $hosts; do printf 'DNS:%s,' "$h"; done)
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Security test CA" \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Security test CA $(date +%s%N)" \
         -keyout "$state/ca.key" -out "$state/ca.pem" 2>/dev/null
     openssl req -newkey rsa:2048 -nodes -subj "/CN=providers" -keyout "$state/server.key" -out "$state/server.csr" 2>/dev/null
     printf 'subjectAltName=%s\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n' "${san%,}" > "$state/ext.cnf"
