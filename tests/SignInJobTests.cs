@@ -24,9 +24,9 @@ namespace Security.Tests
         }
 
         #region Desktop OAuth 1.0
-        private static void SignInWithPin(OAuthDesktopClientV1 Client)
+        private static void SignInWithPin(OAuthDesktopClientV1 Client, Action SignIn = null)
         {
-            StandIn.WithConsent(Client.VerifyAuthentication, form =>
+            StandIn.WithConsent(SignIn ?? Client.VerifyAuthentication, form =>
             {
                 string pin = StandIn.Pin(Client.ServiceProvider.VerifierUrl, Client.Token);
                 return () => StandIn.TypeAndAuthorize(form, pin);
@@ -99,9 +99,9 @@ namespace Security.Tests
         #endregion
 
         #region Desktop OAuth 2.0
-        private static void SignInWithFinalUrl(OAuthDesktopClientV2 Client, Func<string, string> FinalUrl)
+        private static void SignInWithFinalUrl(OAuthDesktopClientV2 Client, Func<string, string> FinalUrl, Action SignIn = null)
         {
-            StandIn.WithConsent(Client.VerifyAuthentication, form =>
+            StandIn.WithConsent(SignIn ?? Client.VerifyAuthentication, form =>
             {
                 string redirect = StandIn.Open(string.Format(Client.ServiceProvider.VerifierUrl, "key", "email"));
                 return () => { form.FinalBrowserUrl = FinalUrl(redirect); StandIn.TypeAndAuthorize(form, ""); };
@@ -131,21 +131,13 @@ namespace Security.Tests
         {
             Desktop.DropBoxClient v1 = new Desktop.DropBoxClient("key", "secret");
             OAuthDesktopContext context1 = OAuthDesktopContext.Create(v1);
-            StandIn.WithConsent(context1.Authenticate, form =>
-            {
-                string pin = StandIn.Pin(v1.ServiceProvider.VerifierUrl, v1.Token);
-                return () => StandIn.TypeAndAuthorize(form, pin);
-            });
+            SignInWithPin(v1, context1.Authenticate);
             Assert.StartsWith("at", context1.Token);
             Assert.Equal(DateTime.MaxValue, context1.ExpireDate);
 
             Desktop.WindowsLiveClient v2 = new Desktop.WindowsLiveClient("key", "secret", "wl.basic");
             OAuthDesktopContext context2 = OAuthDesktopContext.Create(v2);
-            StandIn.WithConsent(context2.Authenticate, form =>
-            {
-                string redirect = StandIn.Open(string.Format(v2.ServiceProvider.VerifierUrl, "key", "wl.basic"));
-                return () => { form.FinalBrowserUrl = redirect; StandIn.TypeAndAuthorize(form, ""); };
-            });
+            SignInWithFinalUrl(v2, redirect => redirect, context2.Authenticate);
             Assert.StartsWith("bt", context2.Token);
             Assert.True(context2.IsWindowsLiveOAuthProvider);
         }
