@@ -50,6 +50,14 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>The request token that the stand-in issued last, from its log.</summary>
+        public static string LastRequestToken()
+        {
+            string log = Path.Combine(Environment.GetEnvironmentVariable("PROVIDERS_STATE") ?? "/tmp/security-providers", "server.log");
+            using (StreamReader reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return Regex.Matches(reader.ReadToEnd(), "request token (\\w+)").Cast<Match>().Last().Groups[1].Value;
+        }
+
         /// <summary>The PIN that the authorize page shows for an "oob" request token.</summary>
         public static string Pin(string VerifierUrl, string RequestToken)
         {

@@ -2,7 +2,6 @@ using System;
 using EasyOAuth.Core;
 using EasyOAuth.Providers;
 using EasyOAuth.Providers.Desktop;
-using EasyOAuth.Providers.Web;
 
 namespace EasyOAuth.TestingConsole.SampleCode
 {
