@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
+using System.Web.SessionState;
 using System.Windows.Forms;
 using EasyOAuth.DesktopConsent;
 
@@ -31,6 +33,7 @@ namespace Security.Tests
         /// </summary>
         public static void KeepAppConfig()
         {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
             ConfigSystem.SetValue(null, AppConfig);
         }
 
@@ -65,15 +68,17 @@ namespace Security.Tests
         }
 
         /// <summary>
-        /// Runs Begin inside a web request of its own and returns where its Response.Redirect
-        /// points; the test's App.config is put back afterwards.
+        /// Runs Begin inside a web request of its own (to Url, with the session of this domain)
+        /// and returns where its Response.Redirect points; the test's App.config is put back
+        /// afterwards.
         /// </summary>
-        public static string Redirect(Action Begin)
+        public static string Redirect(Action Begin, string Url = "http://127.0.0.1:8005/Default.aspx")
         {
             // The application paths that an ASP.NET host would give; Response.Redirect reads them.
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1:8005/Default.aspx", ""), new HttpResponse(new StringWriter()));
+            HttpContext.Current = new HttpContext(new HttpRequest("", Url, new Uri(Url).Query.TrimStart('?')), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, Session);
             try
             {
                 Begin();
@@ -84,6 +89,52 @@ namespace Security.Tests
                 HttpContext.Current = null;
                 KeepAppConfig();
                 AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+        }
+
+        public static readonly IHttpSessionState Session = new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+            new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
+
+        private static readonly Dictionary<string, DomainRun> Domains = new Dictionary<string, DomainRun>();
+
+        /// <summary>Runs a body inside its domain; a failure comes back as its text.</summary>
+        private class DomainRun : MarshalByRefObject
+        {
+            public void Run(CrossAppDomainDelegate Body)
+            {
+                try
+                {
+                    KeepAppConfig();
+                    Body();
+                }
+                catch (Exception error)
+                {
+                    throw new Exception(error.ToString());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs Body in an application domain that reads ConfigFile (in the test folder) as its
+        /// configuration, in a working folder of its own.
+        /// </summary>
+        public static void InDomain(string ConfigFile, CrossAppDomainDelegate Body)
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory, work = Path.Combine(Path.GetTempPath(), "security-tests-" + ConfigFile);
+            DomainRun domain;
+            if (!Domains.TryGetValue(ConfigFile, out domain))
+                Domains[ConfigFile] = domain = (DomainRun)AppDomain.CreateDomain(ConfigFile, null, new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = Path.Combine(folder, ConfigFile) })
+                    .CreateInstanceAndUnwrap(typeof(DomainRun).Assembly.FullName, typeof(DomainRun).FullName);
+            string current = Environment.CurrentDirectory;
+            Directory.CreateDirectory(work);
+            Environment.CurrentDirectory = work;
+            try
+            {
+                domain.Run(Body);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
             }
         }
 

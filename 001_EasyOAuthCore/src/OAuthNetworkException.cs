@@ -16,6 +16,11 @@ namespace EasyOAuth.Core
         public string ResponseDataString { get; set; }
         public string OAuthHeader { get; set; }
 
+        public OAuthNetworkException(string Message, string Url, HttpStatusCode StatusCode, string ResponseDataString)
+            : this(Message, Url, StatusCode, ResponseDataString, null)
+        {
+        }
+
         public OAuthNetworkException(string Message, string Url, HttpStatusCode StatusCode, string ResponseDataString, string OAuthHeader)
             : base(Message)
         {

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Net;
 using System.Collections.Specialized;
 using System.Web;
+using EasyOAuth.Core;
 namespace OAuth.Web
 {
 	public class FacebookOAuthProvider : IOAuthProvider, IOAuthProviderWeb
@@ -33,6 +34,12 @@ namespace OAuth.Web
 			_oauthDataRepository.Scope = _provider.Scope;
 
 			_provider = null;
+		}
+
+		public void LoadAccessToken(string AccessToken, string AccessTokenSecret)
+		{
+			_oauthDataRepository.Token = AccessToken;
+			_oauthDataRepository.TokenSecret = AccessTokenSecret;
 		}
 
 		public void ObtainRequestToken()
@@ -75,7 +82,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
-					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestAccessTokenUrl), "GET", OAuthTagRenderPhraseEnum.ForRequestAccessToken), _oauthDataRepository.Signature, _result);
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestAccessTokenUrl), "GET", OAuthTagRenderPhraseEnum.AccessToken), _oauthDataRepository.Signature, _result);
 				else
 					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
 			}
@@ -90,6 +97,49 @@ namespace OAuth.Web
 
 			_resp = null;
 			_req = null;
+		}
+
+		public string PerformRequest(string RequestUrl)
+		{
+			string _proto = RequestUrl + (RequestUrl.Contains("?") ? "&" : "?") + "access_token=" + _oauthDataRepository.Token;
+			HttpWebRequest _req = WebRequest.Create(_proto) as HttpWebRequest;
+			HttpWebResponse _resp = null;
+			string _result = null;
+
+			ServicePointManager.Expect100Continue = false;
+			_req.Method = "GET";
+
+			try
+			{
+				_resp = _req.GetResponse() as HttpWebResponse;
+				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
+				_result = _reader.ReadToEnd();
+				_reader.Close();
+			}
+			catch (WebException wex)
+			{
+				_resp = wex.Response as HttpWebResponse;
+				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
+				_result = _reader.ReadToEnd();
+				_reader.Close();
+				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest), _oauthDataRepository.Signature, _result);
+				else
+					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
+			}
+			catch (Exception ex)
+			{
+				throw new OAuthException("ERROR_EXCEPION_OCCURRED", ex);
+			}
+			finally
+			{
+				_resp.Close();
+			}
+
+			_resp = null;
+			_req = null;
+
+			return _result;
 		}
 
 		public void ObtainVerifier(string Token, string TokenSecret, string Verifier)

@@ -2,6 +2,7 @@ using System.Text;
 using System;
 using System.Security.Cryptography;
 using System.Web;
+using EasyOAuth.Core;
 
 
 namespace OAuth.Web

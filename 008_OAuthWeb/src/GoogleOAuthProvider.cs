@@ -4,6 +4,7 @@ using System.Net;
 using System.IO;
 using System.Configuration;
 using System.Web;
+using EasyOAuth.Core;
 using System.Collections.Specialized;
 
 namespace OAuth.Web
@@ -71,7 +72,7 @@ namespace OAuth.Web
             // Fresh request parameters are made before signing, so each request signs its own
             // values and none is reused.
             _oauthDataRepository.MakeNewRequestParams();
-            _oauthDataRepository.PrepareRequestSignature(new Uri(host), "GET", OAuthTagRenderPhraseEnum.GeneratingOAuthTokenRequestHeader);
+            _oauthDataRepository.PrepareRequestSignature(new Uri(host), "GET", OAuthTagRenderPhraseEnum.RequestToken);
             request.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForRequestToken());
 
             try
@@ -101,7 +102,7 @@ namespace OAuth.Web
                     // 400 and 401 are treated as signature or token rejection, and the signature
                     // base is attached to help compare what was signed.
                     if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.BadRequest)
-                        throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", request.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new Uri(host), "GET", OAuthTagRenderPhraseEnum.GeneratingOAuthTokenRequestHeader), _oauthDataRepository.Signature, responseText);
+                        throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", request.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new Uri(host), "GET", OAuthTagRenderPhraseEnum.RequestToken), _oauthDataRepository.Signature, responseText);
                     else
                         throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", request.RequestUri.ToString(), response.StatusCode, responseText);
                 }
@@ -141,7 +142,7 @@ namespace OAuth.Web
             request.Method = "GET";
 
             _oauthDataRepository.MakeNewRequestParams();
-            _oauthDataRepository.PrepareRequestSignature(new Uri(_requestAccessTokenUrl), "GET", OAuthTagRenderPhraseEnum.GeneratingOAuthTokenAccessHeader);
+            _oauthDataRepository.PrepareRequestSignature(new Uri(_requestAccessTokenUrl), "GET", OAuthTagRenderPhraseEnum.AccessToken);
             request.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForAccessToken());
 
             try
@@ -166,7 +167,7 @@ namespace OAuth.Web
                     responseText = reader.ReadToEnd();
                     reader.Close();
                     if (response.StatusCode == HttpStatusCode.BadRequest || response.StatusCode == HttpStatusCode.Unauthorized)
-                        throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", request.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new Uri(_requestAccessTokenUrl), "GET", OAuthTagRenderPhraseEnum.GeneratingOAuthTokenAccessHeader), _oauthDataRepository.Signature, responseText);
+                        throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", request.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new Uri(_requestAccessTokenUrl), "GET", OAuthTagRenderPhraseEnum.AccessToken), _oauthDataRepository.Signature, responseText);
                     else
                         throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", request.RequestUri.ToString(), response.StatusCode, responseText);
                 }

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Net;
 using System.Collections.Specialized;
 using System.Web;
+using EasyOAuth.Core;
 namespace OAuth.Web
 {
 	public class TwitterOAuthProvider : IOAuthProvider, IOAuthProviderWeb
@@ -49,7 +50,7 @@ namespace OAuth.Web
 			ServicePointManager.Expect100Continue = false;
 			_req.Method = "POST";
 			_oauthDataRepository.MakeNewRequestParams();
-			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestTokenUrl), "POST", OAuthTagRenderPhraseEnum.ForRequestToken);
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestTokenUrl), "POST", OAuthTagRenderPhraseEnum.RequestToken);
 			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForRequestToken());
 			
 			try
@@ -71,7 +72,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
-					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestTokenUrl), "POST", OAuthTagRenderPhraseEnum.ForRequestToken), _oauthDataRepository.Signature, _result);
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestTokenUrl), "POST", OAuthTagRenderPhraseEnum.RequestToken), _oauthDataRepository.Signature, _result);
 				else
 					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
 			}
@@ -102,7 +103,7 @@ namespace OAuth.Web
 			ServicePointManager.Expect100Continue = false;
 			_req.Method = "POST";
 			_oauthDataRepository.MakeNewRequestParams();
-			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.ForRequestAccessToken);
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.AccessToken);
 			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForAccessToken());
 
 			try
@@ -127,7 +128,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
-					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.ForRequestAccessToken), _oauthDataRepository.Signature, _result);
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.AccessToken), _oauthDataRepository.Signature, _result);
 				else
 					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
 			}
@@ -142,6 +143,52 @@ namespace OAuth.Web
 
 			_resp = null;
 			_req = null;
+		}
+
+		public string PerformRequest(string RequestUrl)
+		{
+			string _proto = RequestUrl;
+			HttpWebRequest _req = WebRequest.Create(_proto) as HttpWebRequest;
+			HttpWebResponse _resp = null;
+			string _result = null;
+
+			ServicePointManager.Expect100Continue = false;
+			_req.Method = "GET";
+			_oauthDataRepository.MakeNewRequestParams();
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest);
+			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForPerformRequest());
+
+			try
+			{
+				_resp = _req.GetResponse() as HttpWebResponse;
+				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
+				_result = _reader.ReadToEnd();
+				_reader.Close();
+			}
+			catch (WebException wex)
+			{
+				_resp = wex.Response as HttpWebResponse;
+				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
+				_result = _reader.ReadToEnd();
+				_reader.Close();
+				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest), _oauthDataRepository.Signature, _result);
+				else
+					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
+			}
+			catch (Exception ex)
+			{
+				throw new OAuthException("ERROR_EXCEPION_OCCURRED", ex);
+			}
+			finally
+			{
+				_resp.Close();
+			}
+
+			_resp = null;
+			_req = null;
+
+			return _result;
 		}
 
 		public void ObtainVerifier(string Token, string TokenSecret, string Verifier)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Web;
+using EasyOAuth.Core;
 using System.Configuration;
 using System.Net;
 using System.Collections.Specialized;
@@ -50,7 +51,7 @@ namespace OAuth.Web
 			ServicePointManager.Expect100Continue = false;
 			_req.Method = "GET";
 			_oauthDataRepository.MakeNewRequestParams();
-			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestTokenUrl), "GET", OAuthTagRenderPhraseEnum.ForRequestToken);
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestTokenUrl), "GET", OAuthTagRenderPhraseEnum.RequestToken);
 			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForRequestToken());
 			try
 			{
@@ -71,7 +72,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
-					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestTokenUrl), "GET", OAuthTagRenderPhraseEnum.ForRequestToken), _oauthDataRepository.Signature, _result);
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestTokenUrl), "GET", OAuthTagRenderPhraseEnum.RequestToken), _oauthDataRepository.Signature, _result);
 				else
 					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
 			}
@@ -102,7 +103,7 @@ namespace OAuth.Web
 			ServicePointManager.Expect100Continue = false;
 			_req.Method = "POST";
 			_oauthDataRepository.MakeNewRequestParams();
-			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.ForRequestAccessToken);
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.AccessToken);
 			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForAccessToken());
 
 			try
@@ -129,7 +130,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
-					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.ForRequestAccessToken), _oauthDataRepository.Signature, _result);
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_requestAccessTokenUrl), "POST", OAuthTagRenderPhraseEnum.AccessToken), _oauthDataRepository.Signature, _result);
 				else
 					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
 			}
@@ -146,9 +147,9 @@ namespace OAuth.Web
 			_req = null;
 		}
 
-		public string RunYahooSQL(string SQL)
+		public string PerformRequest(string RequestUrl)
 		{
-			string _proto = "http://query.yahooapis.com/v1/yql?q=" + HttpUtility.UrlEncode(SQL);
+			string _proto = RequestUrl;
 			HttpWebRequest _req = WebRequest.Create(_proto) as HttpWebRequest;
 			HttpWebResponse _resp = null;
 			string _result = null;
@@ -156,7 +157,7 @@ namespace OAuth.Web
 			ServicePointManager.Expect100Continue = false;
 			_req.Method = "GET";
 			_oauthDataRepository.MakeNewRequestParams();
-			_oauthDataRepository.PrepareRequestSignature(new Uri(_proto), "GET", OAuthTagRenderPhraseEnum.ForPerformRequest);
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest);
 			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForPerformRequest());
 
 			try
@@ -173,7 +174,53 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
-					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_proto), "GET", OAuthTagRenderPhraseEnum.ForPerformRequest), _oauthDataRepository.Signature, _result);
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest), _oauthDataRepository.Signature, _result);
+				else
+					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
+			}
+			catch (Exception ex)
+			{
+				throw new OAuthException("ERROR_EXCEPION_OCCURRED", ex);
+			}
+			finally
+			{
+				_resp.Close();
+			}
+
+			_resp = null;
+			_req = null;
+
+			return _result;
+		}
+
+		public string RunYahooSQL(string SQL)
+		{
+			string _proto = "http://query.yahooapis.com/v1/yql?q=" + HttpUtility.UrlEncode(SQL);
+			HttpWebRequest _req = WebRequest.Create(_proto) as HttpWebRequest;
+			HttpWebResponse _resp = null;
+			string _result = null;
+
+			ServicePointManager.Expect100Continue = false;
+			_req.Method = "GET";
+			_oauthDataRepository.MakeNewRequestParams();
+			_oauthDataRepository.PrepareRequestSignature(new Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest);
+			_req.Headers.Add("Authorization", _oauthDataRepository.RenderOAuthAuthorizationHeaderForPerformRequest());
+
+			try
+			{
+				_resp = _req.GetResponse() as HttpWebResponse;
+				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
+				_result = _reader.ReadToEnd();
+				_reader.Close();
+			}
+			catch (WebException wex)
+			{
+				_resp = wex.Response as HttpWebResponse;
+				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
+				_result = _reader.ReadToEnd();
+				_reader.Close();
+				if (_resp.StatusCode == HttpStatusCode.Unauthorized)
+					throw new OAuthUnauthorizedException("ERROR_OAUTH_UNAUTHORIZED", _req.Headers["Authorization"], _oauthDataRepository.GetOAuthSiguatureBase(new System.Uri(_proto), "GET", OAuthTagRenderPhraseEnum.PerformRequest), _oauthDataRepository.Signature, _result);
 				else
 					throw new OAuthNetworkException("ERROR_NETWORK_PROBLEM", _req.RequestUri.ToString(), _resp.StatusCode, _result);
 			}

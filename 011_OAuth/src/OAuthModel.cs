@@ -4,6 +4,7 @@ using System.Linq;
 using System.Configuration;
 using System.Xml;
 using System.IO;
+using EasyOAuth.Core;
 
 namespace OAuth
 {

@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for the OAuth providers the project talks to (Twitter, Google, Yahoo, LinkedIn, DropBox,
-Plurk, Facebook, Windows Live). It is a plain test double, not their service.
+"""Stand-in for the OAuth providers the project talks to (Twitter, Google and its YouTube feed, Yahoo,
+LinkedIn, DropBox, Plurk, Facebook, Windows Live). It is a plain test double, not their service.
 
 It listens on 127.0.0.1:3128 as an HTTP forward proxy: programs start with
 http_proxy=http://127.0.0.1:3128 and keep the providers' real URLs. Plain http arrives in absolute
@@ -63,6 +63,9 @@ def v1_profile(host, path, user):
         return "application/json", json.dumps({"user_info": {"id": int(user["id"]), "display_name": user["name"]}})
     if path == "/APP/Timeline/getPlurks":
         return "application/json", json.dumps({"plurks": [{"plurk_id": 1, "owner_id": int(user["id"]), "content": "hello"}]})
+    if (host, path) == ("gdata.youtube.com", "/feeds/api/videos/"):
+        return "application/atom+xml", ("<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>Videos</title><author><name>%(name)s</name></author>"
+                                        "<entry><id>video-%(id)s</id><title>A video for %(first)s</title></entry></feed>") % u
     return None
 
 
