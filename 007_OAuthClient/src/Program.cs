@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using OAuth;
+using EasyOAuth.Core;
 using System.Security.Cryptography;
 namespace OAuthClient
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using OAuth;
+using EasyOAuth.Core;
 using System.Security.Cryptography;
 
 namespace OAuthClient

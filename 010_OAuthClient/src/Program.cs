@@ -1,5 +1,6 @@
 using System;
 using OAuth;
+using EasyOAuth.Core;
 using OAuth.Desktop;
 
 namespace OAuthClient
@@ -17,17 +18,17 @@ namespace OAuthClient
 
                 // With no valid stored token, runs the full request-token, verifier, access-token
                 // sequence in that order, each step needing the previous one's result.
-                if (!context.IsAccessTokenValid())
+                if (!context.IsAccessTokenValid("1111"))
                 {
                     context.ObtainRequestToken();
                     context.ObtainVerifier();
                     context.ObtainAccessToken();
                     // Saves the new token so the next run can take the load branch instead.
-                    context.PersistAccessToken();                                   
+                    context.PersistAccessToken("1111");                                   
                 }
                 else
                 {
-                    context.LoadAccessToken();
+                    context.LoadAccessToken("1111");
                 }
 
                 // Sent only after a token is either obtained or loaded; both branches must leave

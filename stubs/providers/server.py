@@ -1,6 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the OAuth providers the project talks to (Twitter, Google and its YouTube feed, Yahoo,
-LinkedIn, DropBox, Plurk, Facebook, Windows Live). It is a plain test double, not their service.
+LinkedIn, DropBox, Plurk, Facebook, Windows Live, Flickr's getFrob). It is a plain test double, not
+their service.
 
 It listens on 127.0.0.1:3128 as an HTTP forward proxy: programs start with
 http_proxy=http://127.0.0.1:3128 and keep the providers' real URLs. Plain http arrives in absolute
@@ -155,6 +156,10 @@ class Handler(BaseHTTPRequestHandler):
             return self.v2_authorize(query)
         if route in V2_TOKEN:
             return self.v2_token(host, query)
+        if route == ("api.flickr.com", "/services/rest/") and query.get("method") == "flickr.auth.getFrob":
+            if not query.get("api_key") or not query.get("api_sig"):
+                return self.reply(200, "<rsp stat=\"fail\"><err code=\"100\" msg=\"Invalid API Key\" /></rsp>", "text/xml")
+            return self.reply(200, "<rsp stat=\"ok\"><frob>fb%s</frob></rsp>" % secrets.token_hex(8), "text/xml")
         if "access_token" in query:
             user = BEARERS.get(query["access_token"])
             if user is None:
