@@ -69,20 +69,23 @@ namespace Security.Tests
 
         /// <summary>
         /// Runs Begin inside a web request of its own (to Url, with the session of this domain)
-        /// and returns where its Response.Redirect points; the test's App.config is put back
-        /// afterwards.
+        /// and returns where its Response.Redirect points, or else what it wrote; the test's
+        /// App.config is put back afterwards.
         /// </summary>
         public static string Redirect(Action Begin, string Url = "http://127.0.0.1:8005/Default.aspx")
         {
             // The application paths that an ASP.NET host would give; Response.Redirect reads them.
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new HttpRequest("", Url, new Uri(Url).Query.TrimStart('?')), new HttpResponse(new StringWriter()));
+            StringWriter output = new StringWriter();
+            // A worker request, as a host makes it, gives the client's address (127.0.0.1).
+            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest(new Uri(Url).AbsolutePath.TrimStart('/'), new Uri(Url).Query.TrimStart('?'), output));
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, Session);
             try
             {
                 Begin();
-                return HttpContext.Current.Response.RedirectLocation;
+                HttpContext.Current.Response.Flush();
+                return HttpContext.Current.Response.RedirectLocation ?? output.ToString();
             }
             finally
             {
