@@ -1,0 +1,17 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Accepted.aspx.cs" Inherits="EasyOAuth.WebClient.Sample.Accepted" %>
+
+<!DOCTYPE html PUBLIC "-//W3C//DTD XHTML 1.0 Transitional//EN" "http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd">
+<html xmlns="http://www.w3.org/1999/xhtml">
+<head runat="server">
+    <title></title>
+</head>
+<body>
+    <form id="form1" runat="server">
+    <div>
+    <h1>Accepted</h1>
+    Access Token :
+    <asp:Label ID="labelAccessToken" runat="server" Text=""></asp:Label>
+    </div>
+    </form>
+</body>
+</html>
