@@ -95,5 +95,43 @@ namespace Security.Tests
             Assert.Contains("<span id=\"labelOAuthHeader\">OAuth oauth_callback=&quot;http%3A%2F%2F127.0.0.1%3A8005%2FOAuthVerify.ashx&quot;", end.Item2);
         }
         #endregion
+
+        #region 009
+        private const string Client = "http://127.0.0.1:8009/Default.aspx";
+
+        [Theory]
+        [InlineData("Twitter")]
+        [InlineData("Google")]
+        [InlineData("Yahoo")]
+        [InlineData("Facebook")]
+        public void ClientLoginEndsOnResultWithTheToken(string Provider)
+        {
+            Tuple<string, string> end = Press(Client, "__EVENTTARGET=cmdLoginBy" + Provider);
+            Assert.Equal("http://127.0.0.1:8009/Result.aspx", end.Item1);
+            Assert.Matches("<span id=\"labelResultData\">User authorized, token: (at|bt)[0-9a-f]+</span>", end.Item2);
+        }
+
+        [Fact]
+        public void ClientDenialSaysUnauthorizedAndTheCallbackEchoesItsUrl()
+        {
+            Tuple<string, string> end = Press(Client, "__EVENTTARGET=cmdLoginByYahoo", "&deny");
+            Assert.Equal("http://127.0.0.1:8009/Result.aspx", end.Item1);
+            Assert.Contains("<span id=\"labelResultData\">Unauthorized.<br/><br/>?error=access_denied</span>", end.Item2);
+
+            Assert.Equal("/Callback.ashx?a=1&amp;b=&#39;x&#39;", Open(new CookieContainer(), "http://127.0.0.1:8009/Callback.ashx?a=1&b='x'", null).Item2);
+        }
+
+        [Fact]
+        public void ClientAppendsAnErrorThatReachesTheApplicationToTheErrorFile()
+        {
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../009_OAuthWebClient/src/OAuthError.txt");
+            string before = File.Exists(log) ? File.ReadAllText(log) : "";
+            StandIn.Open("http://stand-in/refuse?host=api.twitter.com&status=503");
+            Press(Client, "__EVENTTARGET=cmdLoginByTwitter");
+            string added = File.ReadAllText(log).Substring(before.Length);
+            Assert.StartsWith("============================", added);
+            Assert.Contains("Exception : System.Web.HttpUnhandledException", added);
+        }
+        #endregion
     }
 }

@@ -8,8 +8,9 @@ packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //
 export MONO_IOMAP=all http_proxy=http://127.0.0.1:3128 no_proxy=127.0.0.1,localhost
 bash stubs/providers/start.sh
 bash stubs/sqlserver/start.sh
-trap "bash stubs/providers/start.sh stop; bash stubs/sqlserver/start.sh stop; bash site.sh stop 8005" EXIT
+trap "bash stubs/providers/start.sh stop; bash stubs/sqlserver/start.sh stop; bash site.sh stop 8005; bash site.sh stop 8009" EXIT
 bash site.sh 005_EasyOAuthWebClientSample/src 8005
+bash site.sh 009_OAuthWebClient/src 8009
 status=0
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/bin/Debug/net48/Security.Tests.dll -xml tests/bin/results.xml "$@" || status=$?

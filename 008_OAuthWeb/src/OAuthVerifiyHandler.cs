@@ -23,7 +23,7 @@ namespace OAuth.Web
 				{
 					_oauth.ObtainVerifier(string.Empty, string.Empty, context.Request.QueryString["code"]);
 					_oauth.ObtainAccessToken();
-					context.Response.Redirect(_section.OAuthUserAcceptedHandler);
+					context.Response.Redirect(_section.OAuthUserAcceptedHandler, false);
 				}
 				else
 				{
@@ -31,7 +31,7 @@ namespace OAuth.Web
 					{
 						_oauth.ObtainVerifier(context.Request.QueryString["oauth_token"], context.Request.QueryString["oauth_token_secret"], context.Request.QueryString["oauth_verifier"]);
 						_oauth.ObtainAccessToken();
-						context.Response.Redirect(_section.OAuthUserAcceptedHandler);
+						context.Response.Redirect(_section.OAuthUserAcceptedHandler, false);
 					}
 					else
 						(_oauth.Provider as IOAuthProviderWeb).HandleVerifyError(context.Request.Url.Query);

@@ -7,6 +7,8 @@ using OAuth.Web;
 
 namespace OAuth.WebClient
 {
+    using OAuth.Web;
+    using EasyOAuth.Core;
     public partial class _Default : System.Web.UI.Page
     {
         protected void Page_Load(object sender, EventArgs e)

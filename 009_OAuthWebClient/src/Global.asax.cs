@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 
 using OAuth.Web;
+using EasyOAuth.Core;
 
 namespace OAuth.WebClient
 {

@@ -8,6 +8,7 @@ using OAuth.Web;
 
 namespace OAuth.WebClient
 {
+    using OAuth.Web;
     public partial class Result : System.Web.UI.Page
     {
         protected void Page_Load(object sender, EventArgs e)

@@ -8,9 +8,9 @@ http_proxy=http://127.0.0.1:3128 and keep the providers' real URLs. Plain http a
 form; https arrives as CONNECT and is answered over TLS with the certificate that start.sh made
 from a local CA. It keeps the tokens, verifiers and codes it issued and refuses (HTTP 401) a request
 that carries one it did not issue, or no oauth_signature or consumer key; signatures are not
-recomputed. Each request token is logged with its PIN. A request to http://stand-in/refuse?host=H
-(through the proxy) makes it refuse the next request token at host H, as a provider that refuses
-the consumer does.
+recomputed. Each request token is logged with its PIN. A request to
+http://stand-in/refuse?host=H&status=S (through the proxy; S is 401 unless given) makes it refuse
+the next request token at host H with that HTTP status, as a provider that refuses the consumer.
 """
 import json, os, secrets, ssl, sys, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -23,7 +23,7 @@ ACCESS_TOKENS = {}   # v1 access token -> user
 CODES = {}           # v2 code -> user
 BEARERS = {}         # v2 access token -> user
 USERS = []
-REFUSE = set()       # hosts whose next request token is refused (set at http://stand-in/refuse?host=...)
+REFUSE = {}          # host -> HTTP status of its next, refused request token (http://stand-in/refuse?host=...)
 
 V1_REQUEST = {("api.twitter.com", "/oauth/request_token"), ("www.google.com", "/accounts/OAuthGetRequestToken"),
               ("api.login.yahoo.com", "/oauth/v2/get_request_token"), ("api.linkedin.com", "/uas/oauth/requestToken"),
@@ -150,7 +150,7 @@ class Handler(BaseHTTPRequestHandler):
         body = self.rfile.read(length).decode("utf-8") if length else ""
         route = (host, url.path)
         if route == ("stand-in", "/refuse"):
-            REFUSE.add(query.get("host"))
+            REFUSE[query.get("host")] = int(query.get("status", "401"))
             return self.reply(200, "the next request token at %s is refused" % query.get("host"))
         if route in V1_REQUEST:
             return self.v1_request_token()
@@ -190,8 +190,7 @@ class Handler(BaseHTTPRequestHandler):
     def v1_request_token(self):
         oauth = oauth_header(self.headers)
         if self.host in REFUSE:
-            REFUSE.discard(self.host)
-            return self.refuse("consumer_key_refused")
+            return self.reply(REFUSE.pop(self.host), "oauth_problem=consumer_key_refused")
         if not oauth.get("oauth_consumer_key") or not oauth.get("oauth_signature"):
             return self.refuse("parameter_absent")
         token, secret = "rt" + secrets.token_hex(8), secrets.token_hex(12)

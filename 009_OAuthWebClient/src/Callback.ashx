@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Callback.ashx.cs" Class="OAuth.WebClient.OAuthVerifier" %>
