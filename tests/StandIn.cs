@@ -24,7 +24,9 @@ namespace Security.Tests
     internal static class StandIn
     {
         private static readonly FieldInfo ConfigSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-        private static readonly object AppConfig = ConfigSystem.GetValue(null);
+        // A configuration system of the domain's own configuration file, made anew: the one in
+        // ConfigurationManager may already be System.Web's when this class is first used.
+        private static readonly object AppConfig = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
 
         /// <summary>
         /// Under Mono, System.Web (HttpUtility, a web request) installs its own configuration
