@@ -29,7 +29,7 @@ namespace Security.Tests
                 else StandIn.WithConsent(() => main.Invoke(null, new object[] { new string[0] }), form =>
                 {
                     // The dialog's browser can't show the page: the user opens it elsewhere.
-                    string answer = StandIn.Open(VerifierUrl.Replace("{token}", StandIn.LastRequestToken()));
+                    string answer = StandIn.Open(VerifierUrl.Contains("{token}") ? VerifierUrl.Replace("{token}", StandIn.LastRequestToken()) : VerifierUrl);
                     string pin = Regex.Match(answer, "id=\"pin\">(\\d+)<").Groups[1].Value;
                     return () => { form.FinalBrowserUrl = answer; StandIn.TypeAndAuthorize(form, pin); };
                 });
