@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -119,9 +118,7 @@ namespace Security.Tests
                 signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(baseString)));
             Assert.Equal("signature: " + signature + "\nencoded s: " + signature.Replace("+", "%2B").Replace("/", "%2F").Replace("=", "%3D") + "\n", Run("SignatureTest007.exe", "\n").Replace("\r", ""));
 
-            string sig;
-            using (MD5 md5 = MD5.Create())
-                sig = string.Concat(md5.ComputeHash(Encoding.ASCII.GetBytes("YOUR_SHARED_SECRETapi_keyYOUR_API_KEYmethodflickr.auth.getFrob")).Select(b => b.ToString("x2")));
+            string sig = OAuthFamilyTests.Md5("YOUR_SHARED_SECRETapi_keyYOUR_API_KEYmethodflickr.auth.getFrob");
             Assert.Matches("^" + sig + "\r?\n<rsp stat=\"ok\"><frob>fb[0-9a-f]+</frob></rsp>\r?\n$", Run("SignatureTest010.exe", "\n"));
         }
         #endregion

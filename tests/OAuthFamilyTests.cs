@@ -151,7 +151,7 @@ namespace Security.Tests
             Assert.Contains("oauth_signature=\"" + OAuthUtility.UrlEncode(data.Signature) + "\"", header);
         }
 
-        private static string Md5(string Text)
+        internal static string Md5(string Text)
         {
             using (MD5 md5 = MD5.Create())
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(Text)).Select(b => b.ToString("x2")));

@@ -8,7 +8,7 @@ Each statement runs in one in-memory SQLite database (SQL Server's @name paramet
 too), loaded at start with the schema files given on the command line. The answers are TDS tokens:
 row counts, result sets (column metadata and rows) and errors.
 """
-import socket, socketserver, sqlite3, struct, sys, threading
+import socketserver, sqlite3, struct, sys, threading
 
 PRELOGIN, LOGIN7, SQL_BATCH, RPC, ATTENTION, REPLY = 0x12, 0x10, 0x01, 0x03, 0x06, 0x04
 SP_EXECUTESQL = 10
