@@ -69,7 +69,8 @@ namespace Security.Tests
             SignInWithPin(yahoo);
             Assert.StartsWith("sh", yahoo.SessionHandle);
             Assert.False(string.IsNullOrEmpty(yahoo.YahooUserGuid));
-            Assert.InRange(yahoo.ExpireDate, DateTime.Now.AddHours(23), DateTime.Now.AddHours(25));
+            Assert.InRange(yahoo.ExpireDate, DateTime.Now.AddMinutes(59), DateTime.Now.AddMinutes(61));
+            Assert.InRange(yahoo.SessionHandleExpireDate, DateTime.Now.AddHours(23), DateTime.Now.AddHours(25));
             Assert.InRange(yahoo.ObtainAccessTokenDate, DateTime.Now.AddMinutes(-1), DateTime.Now);
         }
 
@@ -179,7 +180,7 @@ namespace Security.Tests
             OAuthWebClientV2 client = OAuthWebFactory.CreateProviderForOAuthV2(ConfigurationName);
             string back = StandIn.Open(StandIn.Redirect(client.BeginAuthentication));
             Assert.StartsWith("http://127.0.0.1:8005/OAuthVerify.ashx?code=", back);
-            client.EndAuthentication(HttpUtility.ParseQueryString(new Uri(back).Query)["code"]);
+            StandIn.Redirect(() => client.EndAuthentication(HttpUtility.ParseQueryString(new Uri(back).Query)["code"]), back);
             Assert.StartsWith("bt", client.Token);
             Assert.Equal("jane.doe@example.com", client.LoadProfile()["email"]);
         }

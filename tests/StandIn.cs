@@ -70,9 +70,9 @@ namespace Security.Tests
         }
 
         /// <summary>
-        /// Runs Begin inside a web request of its own (to Url, with the session of this domain)
-        /// and returns where its Response.Redirect points, or else what it wrote; the test's
-        /// App.config is put back afterwards.
+        /// Runs Begin inside a web request of its own (to Url, with the session and the cookies
+        /// of this domain's browser) and returns where its Response.Redirect points, or else what
+        /// it wrote; the test's App.config is put back afterwards.
         /// </summary>
         public static string Redirect(Action Begin, string Url = "http://127.0.0.1:8005/Default.aspx")
         {
@@ -83,9 +83,13 @@ namespace Security.Tests
             // A worker request, as a host makes it, gives the client's address (127.0.0.1).
             HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest(new Uri(Url).AbsolutePath.TrimStart('/'), new Uri(Url).Query.TrimStart('?'), output));
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, Session);
+            foreach (HttpCookie cookie in Cookies.Values)
+                HttpContext.Current.Request.Cookies.Add(cookie);
             try
             {
                 Begin();
+                foreach (string name in HttpContext.Current.Response.Cookies.AllKeys)
+                    Cookies[name] = HttpContext.Current.Response.Cookies[name];
                 HttpContext.Current.Response.Flush();
                 return HttpContext.Current.Response.RedirectLocation ?? output.ToString();
             }
@@ -96,6 +100,9 @@ namespace Security.Tests
                 AppDomain.CurrentDomain.SetData(".appVPath", null);
             }
         }
+
+        /// <summary>The cookies that the browser keeps from the responses of Redirect.</summary>
+        public static readonly Dictionary<string, HttpCookie> Cookies = new Dictionary<string, HttpCookie>();
 
         public static readonly IHttpSessionState Session = new HttpSessionStateContainer("test", new SessionStateItemCollection(),
             new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);

@@ -121,14 +121,15 @@ namespace EasyOAuth.Core
                     if (frmChat.FinalBrowserUrl.Contains("access_token"))
                     {
                         //解析参数授权结果，获取口令
-                        NameValueCollection parameters = HttpUtility.ParseQueryString(frmChat.FinalBrowserUrl.Split('#')[1]);
-                        // The token is read from the fragment after "#", not the query. A URL with
-                        // "access_token" but no "#" makes index 1 throw.
+                        NameValueCollection parameters = HttpUtility.ParseQueryString(frmChat.FinalBrowserUrl.Substring(frmChat.FinalBrowserUrl.LastIndexOfAny(new char[] { '#', '?' }) + 1));
+                        // The token is read from the fragment after "#", or from the query where
+                        // the URL has no fragment.
                         this._token = parameters["access_token"];
                         // The lifetime is counted from local time when the dialog closes. For
                         // example, expires_in=3600 gives now plus one hour. A missing expires_in
-                        // converts to 0, which means already expired.
-                        this._expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(parameters["expires_in"]));
+                        // leaves the expiry unknown.
+                        if (parameters["expires_in"] != null)
+                            this._expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(parameters["expires_in"]));
 
                         // This runs after the token and expiry are stored, so overrides can read
                         // Token and TokenExpireDate.
@@ -165,24 +166,22 @@ namespace EasyOAuth.Core
                     if (builder.Length > 0)
                         builder.Append("&");
 
-                    // Keys and values are joined without URL encoding, so "&", "=" or spaces in a
-                    // value corrupt the query or form body.
-                    builder.Append(string.Format("{0}={1}", key, Parameters[key]));
+                    // Keys and values are URL-encoded, so "&", "=" or spaces stay in their value.
+                    builder.Append(string.Format("{0}={1}", OAuthUtility.UrlEncode(key), OAuthUtility.UrlEncode(Parameters[key])));
                 }
             }
 
             if (Parameters == null || Parameters.Count == 0)
             {
-                // The token is always appended with "?", so an InvokeURL that already has a query
-                // gets a second "?".
+                // The token is appended after "?", or after "&" where InvokeURL has a query.
                 return new OAuthNetworkService().MakeHttpRequest(InvokeMethod.ToUpper(),
-                    InvokeURL + "?access_token=" + this._token, null, null);
+                    InvokeURL + (InvokeURL.Contains("?") ? "&" : "?") + "access_token=" + this._token, null, null);
             }
             else
             {
                 //发起网络请求
                 return new OAuthNetworkService().MakeHttpRequest(InvokeMethod.ToUpper(),
-                    InvokeURL + "?access_token=" + this._token, null,
+                    InvokeURL + (InvokeURL.Contains("?") ? "&" : "?") + "access_token=" + this._token, null,
                     System.Text.Encoding.UTF8.GetBytes(builder.ToString()));
             }
         }

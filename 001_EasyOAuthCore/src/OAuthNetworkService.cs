@@ -29,7 +29,7 @@ namespace EasyOAuth.Core
             // For GET, the body bytes are decoded as UTF-8 and appended to the query string
             // instead of being sent as a body; an existing "?" in the URL means they are joined
             // with "&".
-            if (Method == "GET" && HttpData != null)
+            if (Method.ToUpper() == "GET" && HttpData != null)
             {
                 if (Url.IndexOf("?") >= 0)
                     requestUrl = Url + "&" + System.Text.Encoding.UTF8.GetString(HttpData);
@@ -161,6 +161,9 @@ namespace EasyOAuth.Core
             Dictionary<string, string> HttpHeaders, byte[] HttpData)
         {
             //初始化设置
+            // As in the synchronous path, GET data goes into the query string.
+            if (Method.ToUpper() == "GET" && HttpData != null)
+                Url = Url + ((Url.IndexOf("?") >= 0) ? "&" : "?") + System.Text.Encoding.UTF8.GetString(HttpData);
             //发起异步网络请求
             HttpWebRequest request = WebRequest.Create(Url) as HttpWebRequest;
             // The response is captured by the callback closures below and shared between them.
@@ -174,9 +177,14 @@ namespace EasyOAuth.Core
             //设置数据收发方式
             request.Method = Method;
 
+            //指定请求数据格式
+            if (Method.ToUpper() == "POST")
+                request.ContentType = "application/x-www-form-urlencoded";
+
             //增加请求头
-            foreach (KeyValuePair<string, string> pair in HttpHeaders)
-                request.Headers.Add(pair.Key, pair.Value);
+            if (HttpHeaders != null)
+                foreach (KeyValuePair<string, string> pair in HttpHeaders)
+                    request.Headers.Add(pair.Key, pair.Value);
 
             //根据请求方式进行网络请求
             if (Method.ToUpper() == "GET")
@@ -197,10 +205,13 @@ namespace EasyOAuth.Core
                         BinaryReader reader = new BinaryReader(response.GetResponseStream());
                         BinaryWriter writer = new BinaryWriter(responseStream);
 
-                        // ContentLength is -1 when the server does not send the header, and
-                        // ReadBytes(-1) throws. That case lands in the generic catch and is
-                        // reported as NotFound. Bodies over int.MaxValue would overflow the cast.
-                        writer.Write(reader.ReadBytes((int)response.ContentLength));
+                        // ContentLength is -1 when the server does not send the header; the
+                        // stream is then copied until it ends. Bodies over int.MaxValue would
+                        // overflow the cast.
+                        if (response.ContentLength >= 0)
+                            writer.Write(reader.ReadBytes((int)response.ContentLength));
+                        else
+                            reader.BaseStream.CopyTo(responseStream);
                         reader.Close();
                         writer.Flush();
 
@@ -222,7 +233,7 @@ namespace EasyOAuth.Core
                         if (this.HttpRequestCompleted != null)
                             this.HttpRequestCompleted(this, ea);
                     }
-                    catch (WebException we)
+                    catch (WebException we) when (we.Response != null)
                     {
                         //处理网络异常
                         response = we.Response as HttpWebResponse;
@@ -232,8 +243,8 @@ namespace EasyOAuth.Core
                         string errorMessage = sr.ReadToEnd();
                         sr.Close();
 
-                        // we.Response is null for transport failures, so this dereference throws
-                        // from inside the callback and no event is raised.
+                        // A transport failure (no response) is reported by the generic catch
+                        // below.
                         ea = new OAuthHttpRequestEventArgs()
                         {
                             HttpState = response.StatusCode,
@@ -261,9 +272,9 @@ namespace EasyOAuth.Core
                     }
                     finally
                     {
-                        // If EndGetResponse threw before assignment, response is still null here
-                        // and Close throws.
-                        response.Close();
+                        // If EndGetResponse threw before assignment, response is still null here.
+                        if (response != null)
+                            response.Close();
                     }
 
                     response = null;
@@ -278,20 +289,31 @@ namespace EasyOAuth.Core
                     HttpWebRequest myRequest = arGetRequestStream.AsyncState as HttpWebRequest;
                     // Ending the stream request completes the header send; the body must be
                     // written before BeginGetResponse.
-                    Stream stream = myRequest.EndGetRequestStream(arGetRequestStream);
-
-                    // The stream is closed only when there is data, so an empty body leaves it
-                    // open.
-                    if (HttpData != null && HttpData.Length > 0)
+                    Stream stream = null;
+                    try
                     {
-                        stream.Write(HttpData, 0, HttpData.Length);
-                        stream.Close();
+                        stream = myRequest.EndGetRequestStream(arGetRequestStream);
+                    }
+                    catch (Exception ex)
+                    {
+                        // No connection: reported as the generic failure of the response step.
+                        if (this.HttpRequestCompleted != null)
+                            this.HttpRequestCompleted(this, new OAuthHttpRequestEventArgs()
+                            {
+                                HttpState = HttpStatusCode.NotFound,
+                                ResponseData = null,
+                                HttpErrorMessage = ex.Message,
+                                HttpErrorResponseData = ex.StackTrace
+                            });
+                        return;
                     }
 
+                    // The stream is closed with or without data, so the request can complete.
+                    if (HttpData != null && HttpData.Length > 0)
+                        stream.Write(HttpData, 0, HttpData.Length);
+                    stream.Close();
+
                     // The inner callback has the same success and error handling as the GET path.
-                    // HttpData is never put into the URL here, even for a method such as GET
-                    // written in lowercase, because only the upper-cased check routes to the GET
-                    // branch.
                     request.BeginGetResponse(new AsyncCallback((IAsyncResult arGetResponse) =>
                     {
                         //准备事件参数
@@ -305,9 +327,11 @@ namespace EasyOAuth.Core
                             BinaryReader reader = new BinaryReader(response.GetResponseStream());
                             BinaryWriter writer = new BinaryWriter(responseStream);
 
-                            // Same ContentLength limitation as the GET path: a missing length ends
-                            // in the generic catch.
-                            writer.Write(reader.ReadBytes((int)response.ContentLength));
+                            // A missing length is copied until the stream ends, as in the GET path.
+                            if (response.ContentLength >= 0)
+                                writer.Write(reader.ReadBytes((int)response.ContentLength));
+                            else
+                                reader.BaseStream.CopyTo(responseStream);
                             reader.Close();
                             writer.Flush();
 
@@ -327,7 +351,7 @@ namespace EasyOAuth.Core
                             if (this.HttpRequestCompleted != null)
                                 this.HttpRequestCompleted(this, ea);
                         }
-                        catch (WebException we)
+                        catch (WebException we) when (we.Response != null)
                         {
                             //处理网络异常
                             response = we.Response as HttpWebResponse;
@@ -364,7 +388,8 @@ namespace EasyOAuth.Core
                         }
                         finally
                         {
-                            response.Close();
+                            if (response != null)
+                                response.Close();
                         }
 
                         response = null;

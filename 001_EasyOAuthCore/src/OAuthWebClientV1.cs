@@ -186,6 +186,7 @@ namespace EasyOAuth.Core
         protected void ObtainRequestToken()
         {
             #region Initialize parameter
+            ResetParameters();
             RegisterOAuthParameters();
             // Values are stored encoded because the header builder writes them as they are.
             RegisterOAuthParameter("oauth_callback", OAuthUtility.UrlEncode(_callbackUrl));  
@@ -225,7 +226,7 @@ namespace EasyOAuth.Core
 
         private void ObtainVerifier()
         {
-            HttpContext.Current.Response.Redirect(_serviceProviderDescription.VerifierUrl + "?oauth_token=" + _token + "&oauth_callback=" + _callbackUrl);
+            HttpContext.Current.Response.Redirect(_serviceProviderDescription.VerifierUrl + "?oauth_token=" + _token + "&oauth_callback=" + OAuthUtility.UrlEncode(_callbackUrl));
         }
 
         private void ObtainAccessToken()
@@ -272,13 +273,13 @@ namespace EasyOAuth.Core
             StringBuilder additionalParameters = new StringBuilder();
             if (Parameters != null && Parameters.Count > 0)
             {                
-                // Keys and values are joined as they are, without encoding, and the same text is
-                // signed and sent as the body.
+                // Keys and values are encoded and joined; the same text is signed and sent as the
+                // body.
                 foreach (string key in Parameters.Keys)
                 {
                     if (additionalParameters.Length > 0)
                         additionalParameters.Append("&");
-                    additionalParameters.Append(string.Format("{0}={1}", key, Parameters[key]));
+                    additionalParameters.Append(string.Format("{0}={1}", OAuthUtility.UrlEncode(key), OAuthUtility.UrlEncode(Parameters[key])));
                 }
             }
             #endregion
@@ -362,7 +363,8 @@ namespace EasyOAuth.Core
         protected virtual void HandlingOAuthParameterRegistrationBeforePhraseExecution(OAuthPhrases Phrase)
         {
             #region 当处在获取请求令牌阶段的时候自动添加 scope 参数到请求头中
-            if (Phrase == OAuthPhrases.RequestToken && !string.IsNullOrEmpty(_scope))
+            // A request-token URL that carries the scope already has it signed from its query.
+            if (Phrase == OAuthPhrases.RequestToken && !string.IsNullOrEmpty(_scope) && !_serviceProviderDescription.RequestTokenUrl.Contains("scope"))
                 RegisterOAuthParameter("scope", OAuthUtility.UrlEncode(_scope));
             #endregion 
         }
@@ -395,6 +397,16 @@ namespace EasyOAuth.Core
                 else 
                     return string.CompareOrdinal(d1.Value, d2.Value);
             });
+            // Form parameters of the body are signed with the others, in the same order, but not
+            // sent in the header.
+            List<KeyValuePair<string, string>> signedParameters = new List<KeyValuePair<string, string>>(_oauthParameters);
+            if (HttpData != null && HttpData.Length > 0)
+            {
+                NameValueCollection httpDataParameters = HttpUtility.ParseQueryString(HttpData);
+                for (int i = 0; i < httpDataParameters.Count; i++)
+                    signedParameters.Add(new KeyValuePair<string, string>(httpDataParameters.GetKey(i), OAuthUtility.UrlEncode(httpDataParameters[httpDataParameters.GetKey(i)])));
+                signedParameters = signedParameters.OrderBy(item => item.Key, StringComparer.Ordinal).ThenBy(item => item.Value, StringComparer.Ordinal).ToList();
+            }
             #endregion
 
             #region Joins the service provider url and oauth parameter list
@@ -402,16 +414,14 @@ namespace EasyOAuth.Core
 
             // String.Join's signature is different on .net 3.5 and 4.0, we have to operater it on string arrary
            List<string> baseStringSegments = new List<string>();
-            foreach (KeyValuePair<string, string> data in _oauthParameters)
+            foreach (KeyValuePair<string, string> data in signedParameters)
                 baseStringSegments.Add(OAuthUtility.UrlEncode(data.Key + "=" + data.Value));
 
             baseString.AppendFormat(CultureInfo.InvariantCulture, "{0}&", HttpMethod.ToUpper(CultureInfo.InvariantCulture));
-            // Only scheme, host and path are used; the port and query are left out of this
-            // segment.
-            baseString.AppendFormat(CultureInfo.InvariantCulture, "{0}&", OAuthUtility.UrlEncode(string.Format("{0}://{1}{2}", OAuthRequestUrl.Scheme, OAuthRequestUrl.Host, OAuthRequestUrl.AbsolutePath)));
+            // Scheme, host, a port other than the scheme's default, and path are used; the query
+            // is left out of this segment.
+            baseString.AppendFormat(CultureInfo.InvariantCulture, "{0}&", OAuthUtility.UrlEncode(string.Format("{0}://{1}{2}", OAuthRequestUrl.Scheme, OAuthRequestUrl.Authority, OAuthRequestUrl.AbsolutePath)));
             baseString.AppendFormat(CultureInfo.InvariantCulture, "{0}", string.Join("%26", baseStringSegments.ToArray()));
-            if (HttpData != null && HttpData.Length > 0)
-                baseString.AppendFormat(CultureInfo.InvariantCulture, "%26{0}", OAuthUtility.UrlEncode(HttpData));
             #endregion
 
             #region Save and exit
@@ -435,8 +445,8 @@ namespace EasyOAuth.Core
                             string.Format(CultureInfo.InvariantCulture, "{0}&{1}", OAuthUtility.UrlEncode(_consumerSecret),
                                 (string.IsNullOrEmpty(_tokenSecret)) ? String.Empty : OAuthUtility.UrlEncode(_tokenSecret)), SignatureBaseString);
                 case OAuthSignatureMethods.PLAINTEXT:
-                    // PLAINTEXT returns the secrets themselves, joined by "&" and URL-encoded.
-                    return HttpUtility.UrlEncode(string.Format(CultureInfo.InvariantCulture, "{0}&{1}", _consumerSecret, _tokenSecret));
+                    // PLAINTEXT returns the encoded secrets themselves, joined by "&".
+                    return string.Format(CultureInfo.InvariantCulture, "{0}&{1}", OAuthUtility.UrlEncode(_consumerSecret), OAuthUtility.UrlEncode(_tokenSecret));
                 case OAuthSignatureMethods.RSASHA1:
                     throw new OAuthException("ERROR_RSASHA1_NOT_SUPPORTED_CURRENTLY");
                 default:

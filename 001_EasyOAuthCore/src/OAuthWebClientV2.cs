@@ -27,6 +27,11 @@ namespace EasyOAuth.Core
         private DateTime _expireDate = new DateTime(9999, 12, 31, 23, 59, 59);
 
         private List<KeyValuePair<string, string>> _oauthParameters = new List<KeyValuePair<string, string>>();
+
+        /// <summary>
+        /// The cookie that keeps the browser's state value between the redirect and the callback.
+        /// </summary>
+        private const string StateCookieKey = "EasyOAuthState";
         #endregion
 
         public OAuthWebClientV2(OAuthV2ServiceProviderDescription ServiceProviderDescription, string CallbackUrl, string Scope, string ConsumerKey, string ConsumerSecret)
@@ -57,21 +62,30 @@ namespace EasyOAuth.Core
 
         /// <summary>
         /// VerifierUrl is a format string: {0} is the consumer key, {1} the callback URL and {2}
-        /// the scope. This needs a current HTTP request, since HttpContext.Current is null outside
-        /// one.
+        /// the scope. A random state goes with it and into a cookie of the browser. This needs a
+        /// current HTTP request, since HttpContext.Current is null outside one.
         /// </summary>
         public void BeginAuthentication()
         {
-            HttpContext.Current.Response.Redirect(string.Format(_serviceProviderDescription.VerifierUrl, _consumerKey, _callbackUrl, _scope));
+            byte[] stateBytes = new byte[16];
+            using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
+                random.GetBytes(stateBytes);
+            string state = BitConverter.ToString(stateBytes).Replace("-", string.Empty);
+            HttpContext.Current.Response.Cookies.Add(new HttpCookie(StateCookieKey, state) { HttpOnly = true });
+            HttpContext.Current.Response.Redirect(string.Format(_serviceProviderDescription.VerifierUrl, _consumerKey, _callbackUrl, _scope) + "&state=" + state);
         }
 
         /// <summary>
         /// RequestAccessTokenUrl is a format string: {0} is the key, {1} the callback, {2} the
         /// secret and {3} the code. Some providers return JSON and others a query string, so both
-        /// formats are handled below.
+        /// formats are handled below. The callback request must carry the state of the browser's
+        /// cookie.
         /// </summary>
         public void EndAuthentication(string Code)
         {
+            HttpCookie stateCookie = HttpContext.Current.Request.Cookies[StateCookieKey];
+            if (stateCookie == null || string.IsNullOrEmpty(stateCookie.Value) || stateCookie.Value != HttpContext.Current.Request.QueryString["state"])
+                throw new OAuthUnauthorizedException("ERROR_OAUTH_STATE_MISMATCH", string.Empty, string.Empty, string.Empty, string.Empty);
             // https://www.google.com/accounts/OAuthGetAccessToken
             // https://graph.facebook.com/oauth/access_token
             // https://www.linkedin.com/uas/oauth2/accessToken
@@ -95,6 +109,8 @@ namespace EasyOAuth.Core
                         // "access_token" property.
                         var AccessTokenElement = ((JObject)data).Children().Where(token => ((JProperty)token).Name == "access_token").First();
                         _token = ((JProperty)AccessTokenElement).Value.ToString();
+                        if (((JObject)data)["expires_in"] != null)
+                            _expireDate = DateTime.Now.AddSeconds((int)((JObject)data)["expires_in"]);
                     }
                     catch (JsonReaderException)
                     {
@@ -106,9 +122,9 @@ namespace EasyOAuth.Core
                         var Parameters = System.Web.HttpUtility.ParseQueryString(receivedString);
                         _token = Parameters["access_token"];
                         // Example: expires=3600 sets the expiry one hour from now. If the value is
-                        // missing, Convert.ToInt32(null) gives 0, so the expiry becomes the
-                        // current time.
-                        _expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(Parameters["expires"]));
+                        // missing, the expiry stays unknown.
+                        if (Parameters["expires"] != null)
+                            _expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(Parameters["expires"]));
                     }
                 }
             }
@@ -130,17 +146,17 @@ namespace EasyOAuth.Core
                 foreach (string key in Parameters.Keys)
                 {
                     if (parameterString.Length > 0) parameterString.Append("&");
-                    // Keys and values are joined without URL encoding, e.g. a=1&b=2.
-                    parameterString.Append(string.Format("{0}={1}", key, Parameters[key]));
+                    // Keys and values are URL-encoded and joined, e.g. a=1&b=2.
+                    parameterString.Append(string.Format("{0}={1}", OAuthUtility.UrlEncode(key), OAuthUtility.UrlEncode(Parameters[key])));
                 }
             }
 
-            // The token always goes in the query string; any parameters go in the request body as
-            // UTF-8.
+            // The token always goes in the query string (after "&" where the URL has a query); any
+            // parameters go in the request body as UTF-8.
             if (Parameters == null || Parameters.Count == 0)
-                return new OAuthNetworkService().MakeHttpRequest(InvokeMethod.ToUpper(), InvokeURL+"?access_token="+_token, null, null);
+                return new OAuthNetworkService().MakeHttpRequest(InvokeMethod.ToUpper(), InvokeURL + (InvokeURL.Contains("?") ? "&" : "?") + "access_token=" + _token, null, null);
             else
-                return new OAuthNetworkService().MakeHttpRequest(InvokeMethod.ToUpper(), InvokeURL + "?access_token=" + _token, null, System.Text.Encoding.UTF8.GetBytes(parameterString.ToString()));
+                return new OAuthNetworkService().MakeHttpRequest(InvokeMethod.ToUpper(), InvokeURL + (InvokeURL.Contains("?") ? "&" : "?") + "access_token=" + _token, null, System.Text.Encoding.UTF8.GetBytes(parameterString.ToString()));
         }
 
         /// <summary>

@@ -272,8 +272,8 @@ namespace EasyOAuth.DesktopConsent
             // AuthorizationToken unset.
             if (this.txtPINCode.Enabled)
             {
-                // A PIN of only spaces passes this check, and Trim then stores an empty token.
-                if (this.txtPINCode.Text.Length == 0)
+                // A PIN of only spaces counts as empty.
+                if (this.txtPINCode.Text.Trim().Length == 0)
                 {
                     MessageBox.Show(string.IsNullOrEmpty(this.VerifyFailedPrompt) ? "Please provide PIN code shown on Twitter Authorization Page."
                         : this.VerifyFailedPrompt,

@@ -27,8 +27,9 @@ namespace EasyOAuth.Providers.Desktop
         }
 
         /// <summary>
-        /// Reads id, name and email from the top level of the profile JSON. If any of them is
-        /// absent, a NullReferenceException is thrown before the ProfileRequested event fires.
+        /// Reads id, name and email from the top level of the profile JSON. An absent email (not
+        /// granted) is null; an absent id or name throws NullReferenceException before the
+        /// ProfileRequested event fires.
         /// </summary>
         public override NameValueCollection LoadProfile()
         {
@@ -37,7 +38,7 @@ namespace EasyOAuth.Providers.Desktop
             NameValueCollection profile = new NameValueCollection();
             profile.Add("id", (profileJson.SelectToken("id") as JValue).Value.ToString());
             profile.Add("name", (profileJson.SelectToken("name") as JValue).Value.ToString());
-            profile.Add("email", (profileJson.SelectToken("email") as JValue).Value.ToString());
+            profile.Add("email", (string)profileJson.SelectToken("email"));
 
             // Subscribers get the raw JSON text, so they can read fields this collection leaves
             // out.

@@ -21,12 +21,12 @@ namespace EasyOAuth.Providers.Desktop
         }
 
         /// <summary>
-        /// _scope stays null with this overload, so the access-token phase registers an encoded
-        /// null scope.
+        /// The scope is kept for the access-token parameter here too.
         /// </summary>
         public GoogleClient(OAuthV1ServiceProviderDescription ServiceDescription, string ConsumerKey, string ConsumerSecret, string Scope)
             : base(ServiceDescription, ConsumerKey, ConsumerSecret, Scope)
         {
+            _scope = Scope;
         }
 
         protected override void HandlingOAuthParameterRegistrationBeforePhraseExecution(OAuthPhrases Phrase)

@@ -100,16 +100,16 @@ namespace EasyOAuth.Providers.Desktop
 
         /// <summary>
         /// Runs after the access token exchange. A missing or empty expiry value converts to 0,
-        /// which sets both expiry dates to now, and a non-numeric value throws FormatException.
+        /// which sets that expiry date to now, and a non-numeric value throws FormatException.
         /// </summary>
         protected override void HandlingOAuthCompleted(NameValueCollection OAuthCompletedParameters)
         {
             _userid = OAuthCompletedParameters["user_id"];
             _yahooUserGuid = OAuthCompletedParameters["xoauth_yahoo_guid"];
-            // Both expiry dates come from the same "oauth_authorization_expires_in" field, for
-            // example 3600 at 09:00 gives 10:00 for each, in local time.
+            // The session handle lives for "oauth_authorization_expires_in" and the access token
+            // for "oauth_expires_in", for example 3600 at 09:00 gives 10:00, in local time.
             _sessionHandleExpireDate = DateTime.Now.AddSeconds(Convert.ToInt32(OAuthCompletedParameters["oauth_authorization_expires_in"]));
-            _expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(OAuthCompletedParameters["oauth_authorization_expires_in"]));
+            _expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(OAuthCompletedParameters["oauth_expires_in"]));
             _sessionHandle = OAuthCompletedParameters["oauth_session_handle"];
             _yahooUserGuid = OAuthCompletedParameters["xoauth_yahoo_guid"];
             _obtainAccessTokenDate = DateTime.Now;

@@ -48,12 +48,11 @@ namespace EasyOAuth.Providers.Web
 
             
             // Unlike the desktop clients, no profile-requested event is raised. An "email" field
-            // that is missing or null, for instance when that permission was not granted, throws
-            // NullReferenceException, and then none of the values are returned.
+            // that is missing, for instance when that permission was not granted, gives null.
             return new NameValueCollection() { 
                 {"id",  ((JValue)jobj.SelectToken("id")).Value.ToString()},
                 {"name"                        , ((JValue)jobj.SelectToken("name")).Value.ToString()},
-                {"email"                        , ((JValue)jobj.SelectToken("email")).Value.ToString()}};
+                {"email"                        , (string)jobj.SelectToken("email")}};
             
         }
     }

@@ -22,12 +22,12 @@ namespace EasyOAuth.Providers.Web
         }
 
         /// <summary>
-        /// This overload leaves _scope null, so the access-token phase registers an encoded null
-        /// scope.
+        /// The scope is kept for the access-token parameter here too.
         /// </summary>
         public GoogleClient(OAuthV1ServiceProviderDescription ServiceDescription, string CallbackUrl, string ConsumerKey, string ConsumerSecret, string Scope)
             : base(ServiceDescription, CallbackUrl, ConsumerKey, ConsumerSecret, Scope)
         {
+            _scope = Scope;
         }
 
         /// <summary>

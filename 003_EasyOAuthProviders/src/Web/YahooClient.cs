@@ -115,19 +115,18 @@ namespace EasyOAuth.Providers.Web
 
         /// <summary>
         /// Runs once the access token arrives and stores the identifiers the service sent with it.
-        /// A missing or empty "oauth_authorization_expires_in" converts to 0, so both expiry times
-        /// then equal the current local time; a non-numeric value throws FormatException.
+        /// A missing or empty expiry value converts to 0, so that expiry time then equals the
+        /// current local time; a non-numeric value throws FormatException.
         /// </summary>
         protected override void HandlingOAuthCompleted(NameValueCollection OAuthCompletedParameters)
         {
             _userid = OAuthCompletedParameters["user_id"];
             _yahooUserGuid = OAuthCompletedParameters["xoauth_yahoo_guid"];
-            // The session handle expiry and the access token expiry are both taken from the same
-            // "oauth_authorization_expires_in" value, so the two dates differ only by the moment
-            // each DateTime.Now is read. For example, 3600 read at 10:00:00 gives 11:00:00 for
-            // both.
+            // The session handle expiry comes from "oauth_authorization_expires_in" and the access
+            // token expiry from "oauth_expires_in". For example, 3600 read at 10:00:00 gives
+            // 11:00:00.
             _sessionHandleExpireDate = DateTime.Now.AddSeconds(Convert.ToInt32(OAuthCompletedParameters["oauth_authorization_expires_in"]));
-            _expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(OAuthCompletedParameters["oauth_authorization_expires_in"]));
+            _expireDate = DateTime.Now.AddSeconds(Convert.ToInt32(OAuthCompletedParameters["oauth_expires_in"]));
             _sessionHandle = OAuthCompletedParameters["oauth_session_handle"];
             _yahooUserGuid = OAuthCompletedParameters["xoauth_yahoo_guid"];
             // Local time, not UTC, is stored, in line with the two expiry dates above.
