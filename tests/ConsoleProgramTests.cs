@@ -100,7 +100,7 @@ namespace Security.Tests
         public void ProgramPrintsTheRefusalOfATokenThatWasNotIssued()
         {
             File.WriteAllText(Path.Combine(Work("OAuthClient010.exe"), "OAuthAccessTokens.dat"),
-                "<tokens><token provider=\"OAuth.Desktop.GoogleOAuthProvider\" providerUserID=\"\" tokenValue=\"at-not-issued\" tokenSecret=\"s\" expireDate=\"9999/12/31 23:59:59\" /></tokens>");
+                "<tokens><token userID=\"1111\" provider=\"OAuth.Desktop.GoogleOAuthProvider\" providerUserID=\"\" tokenValue=\"at-not-issued\" tokenSecret=\"s\" expireDate=\"9999/12/31 23:59:59\" /></tokens>");
             string[] output = Run("OAuthClient010.exe", "\n").Split('\n');
             Assert.Equal("HTTP 401", output[0].Trim());
             Assert.Matches("^Signature: [A-Za-z0-9+/]{27}=", output[1]);

@@ -163,7 +163,7 @@ namespace Security.Tests
             FlickrDataRepository flickr = new FlickrDataRepository { ConsumerKey = "k", ConsumerSecret = "s", Frob = "f", Token = "t" };
             Assert.Equal("http://api.flickr.com/services/rest/?method=flickr.auth.getFrob&api_key=k&api_sig=" + Md5("sapi_keykmethodflickr.auth.getFrob"), flickr.BuildRequestUrlForRequestToken());
             Assert.Equal("http://api.flickr.com/services/rest/?method=flickr.auth.getToken&api_key=k&frob=f&api_sig=" + Md5("sapi_keykfrobfmethodflickr.auth.getToken"), flickr.BuildRequestUrlForRequestAccessToken());
-            Assert.Equal("http://api.flickr.com/services/rest/?method=flickr.test.login&api_key=k&api_sig=" + Md5("sapi_keykapi_tokentmethodflickr.test.login"), flickr.BuildRequestUrlForPerformRequest("flickr.test.login"));
+            Assert.Equal("http://api.flickr.com/services/rest/?method=flickr.test.login&api_key=k&auth_token=t&api_sig=" + Md5("sapi_keykauth_tokentmethodflickr.test.login"), flickr.BuildRequestUrlForPerformRequest("flickr.test.login"));
             foreach (var permission in new[] { Tuple.Create(FlickrRequestPermissionEnum.Read, "read"), Tuple.Create(FlickrRequestPermissionEnum.ReadWrite, "write"), Tuple.Create(FlickrRequestPermissionEnum.ReadWriteDelete, "delete") })
             {
                 flickr.Permission = permission.Item1;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Web;
 using EasyOAuth.Core;
@@ -89,15 +90,14 @@ namespace Security.Tests
         {
             StandIn.InDomain("WebUtilityDatabase.config", () =>
             {
-                string ip = null;
+                string key = null;
                 StandIn.Redirect(() =>
                 {
-                    ip = HttpContext.Current.Request.UserHostAddress;
-                    OAuthDbStatusProvider.RemoveOAuthStatusSession(ip);
                     OAuthClientContext.Create(OAuthWebFactory.CreateProviderForOAuthV1("twitter"), "twitter");
+                    key = HttpContext.Current.Response.Cookies["EasyOAuthCookie"]["key"];
                     Assert.Equal("twitter", HttpContext.Current.Response.Cookies["EasyOAuthCookie"]["configuration"]);
                     Assert.Equal(EasyOAuth.WebUtility.OAuthVersion.V1, OAuthClientContext.Current.OAuthProviderVersion);
-                    OAuthDbStatusProvider.RemoveOAuthStatusSession(ip);
+                    OAuthDbStatusProvider.RemoveOAuthStatusSession(key);
                 });
 
                 string back = Authorize(() => OAuthClientContext.Create(OAuthWebFactory.CreateProviderForOAuthV2("facebook"), "facebook").BeginAuthentication());
@@ -109,9 +109,16 @@ namespace Security.Tests
                     fromRow.EndAuthentication();
                     Assert.StartsWith("bt", fromRow.Token);
                     Assert.Equal(fromRow.Token, OAuthClientContext.Current.Token);
-                    OAuthDbStatusProvider.RemoveOAuthStatusSession(ip);
-                    Assert.Null(OAuthClientContext.Current);
                 }, back);
+
+                // Another browser from the same address has no context; once the row is removed, neither has this one.
+                Dictionary<string, HttpCookie> browser = new Dictionary<string, HttpCookie>(StandIn.Cookies);
+                StandIn.Cookies.Clear();
+                StandIn.Redirect(() => Assert.Null(OAuthClientContext.Current));
+                foreach (KeyValuePair<string, HttpCookie> cookie in browser)
+                    StandIn.Cookies[cookie.Key] = cookie.Value;
+                OAuthDbStatusProvider.RemoveOAuthStatusSession(key);
+                StandIn.Redirect(() => Assert.Null(OAuthClientContext.Current));
             });
         }
         #endregion

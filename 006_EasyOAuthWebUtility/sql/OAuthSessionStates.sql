@@ -1,5 +1,5 @@
--- The OAuth sign-in state that OAuthDbStatusProvider keeps per client IP address
--- ("oauth.statuspersist" type Database).
+-- The OAuth sign-in state that OAuthDbStatusProvider keeps per browser, under the key of the
+-- context's cookie in the IPAddress column ("oauth.statuspersist" type Database).
 CREATE TABLE OAuthSessionStates (
     IPAddress NVARCHAR(50) NOT NULL,
     Version NVARCHAR(10) NOT NULL,

@@ -69,11 +69,12 @@ namespace EasyOAuth.WebUtility
             if (type == OAuthStatusPersistType.Session)
                 HttpContext.Current.Session.Add(SessionKey, this);
             else if (type == OAuthStatusPersistType.Database)
-                OAuthDbStatusProvider.CreateOAuthStatusSession(HttpContext.Current.Request.UserHostAddress, "v1", ConfigurationName);
+                OAuthDbStatusProvider.CreateOAuthStatusSession(StatusKey, "v1", ConfigurationName);
             else
                 throw new InvalidProgramException("ERROR_OAUTH_STATUS_PROVIDER_IS_UNKNOWN");
 
             HttpCookie oCookie = new HttpCookie(CookieKey);
+            oCookie["key"] = StatusKey;
             oCookie["version"] = "v1";
             oCookie["configuration"] = ConfigurationName;
             oCookie.Expires = DateTime.Now.AddHours(1);
@@ -90,11 +91,12 @@ namespace EasyOAuth.WebUtility
             if (type == OAuthStatusPersistType.Session)
                 HttpContext.Current.Session.Add(SessionKey, this);
             else if (type == OAuthStatusPersistType.Database)
-                OAuthDbStatusProvider.CreateOAuthStatusSession(HttpContext.Current.Request.UserHostAddress, "v2", ConfigurationName);
+                OAuthDbStatusProvider.CreateOAuthStatusSession(StatusKey, "v2", ConfigurationName);
             else
                 throw new InvalidProgramException("ERROR_OAUTH_STATUS_PROVIDER_IS_UNKNOWN");
 
             HttpCookie oCookie = new HttpCookie(CookieKey);
+            oCookie["key"] = StatusKey;
             oCookie["version"] = "v2";
             oCookie["configuration"] = ConfigurationName;
             oCookie.Expires = DateTime.Now.AddHours(1);
@@ -139,7 +141,7 @@ namespace EasyOAuth.WebUtility
                 }
                 else if (type == OAuthStatusPersistType.Database)
                 {
-                    oClient = OAuthDbStatusProvider.GetContext(HttpContext.Current.Request.UserHostAddress);
+                    oClient = OAuthDbStatusProvider.GetContext(StatusKey);
                 }
                 else
                 {
@@ -240,7 +242,7 @@ namespace EasyOAuth.WebUtility
 
                         _oauthClientV1.EndAuthentication(oauthVerifierOrCode, oauthToken, oauthTokenSecret);
 
-                        OAuthDbStatusProvider.UpdateOAuthStatusSession(HttpContext.Current.Request.UserHostAddress, _oauthClientV1.Token);
+                        OAuthDbStatusProvider.UpdateOAuthStatusSession(StatusKey, _oauthClientV1.Token);
 
                         break;
 
@@ -250,7 +252,7 @@ namespace EasyOAuth.WebUtility
 
                         _oauthClientV2.EndAuthentication(oauthVerifierOrCode);
 
-                        OAuthDbStatusProvider.UpdateOAuthStatusSession(HttpContext.Current.Request.UserHostAddress, _oauthClientV2.Token);
+                        OAuthDbStatusProvider.UpdateOAuthStatusSession(StatusKey, _oauthClientV2.Token);
 
                         break;
                 }
@@ -299,7 +301,7 @@ namespace EasyOAuth.WebUtility
 
                         _oauthClientV1.EndAuthentication(oauthVerifierOrCode, oauthToken, oauthTokenSecret);
 
-                        OAuthDbStatusProvider.UpdateOAuthStatusSession(HttpContext.Current.Request.UserHostAddress, _oauthClientV1.Token);
+                        OAuthDbStatusProvider.UpdateOAuthStatusSession(StatusKey, _oauthClientV1.Token);
 
                         break;
 
@@ -309,7 +311,7 @@ namespace EasyOAuth.WebUtility
 
                         _oauthClientV2.EndAuthentication(oauthVerifierOrCode);
 
-                        OAuthDbStatusProvider.UpdateOAuthStatusSession(HttpContext.Current.Request.UserHostAddress, _oauthClientV2.Token);
+                        OAuthDbStatusProvider.UpdateOAuthStatusSession(StatusKey, _oauthClientV2.Token);
 
                         break;        
                 }
@@ -423,6 +425,23 @@ namespace EasyOAuth.WebUtility
         #endregion
 
         #region OAuthStatusPersist for web application
+
+        /// <summary>
+        /// The key of this browser's row in the Database persistence: a random value that the
+        /// context's cookie keeps, so browsers that share an IP address keep their own rows.
+        /// </summary>
+        private static string StatusKey
+        {
+            get
+            {
+                HttpCookie oCookie = HttpContext.Current.Request.Cookies[CookieKey];
+                if (oCookie != null && !String.IsNullOrEmpty(oCookie["key"]))
+                    return oCookie["key"];
+                if (HttpContext.Current.Items[CookieKey] == null)
+                    HttpContext.Current.Items[CookieKey] = Guid.NewGuid().ToString("N");
+                return (string)HttpContext.Current.Items[CookieKey];
+            }
+        }
 
         private static OAuthStatusPersistType GetStatusPersistTypeFromConfiguration()
         {

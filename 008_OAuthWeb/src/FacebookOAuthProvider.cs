@@ -75,7 +75,7 @@ namespace OAuth.Web
 				_oauthDataRepository.Expire = Convert.ToInt32(_respData["expires"]);
 				_oauthDataRepository.ObtainAccessTokenDate = System.DateTime.Now;
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -92,7 +92,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;
@@ -116,7 +117,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -133,7 +134,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;

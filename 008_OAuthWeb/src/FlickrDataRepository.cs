@@ -149,14 +149,13 @@ namespace OAuth.Web
         }
 
         /// <summary>
-        /// The signed text includes api_token but the URL does not carry it; any extra call
-        /// parameters have no place here, so only methods taking no other arguments can be signed
-        /// this way.
+        /// The signed text and the URL carry auth_token; any extra call parameters have no place
+        /// here, so only methods taking no other arguments can be signed this way.
         /// </summary>
         public string BuildRequestUrlForPerformRequest(string Method)
         {
-            string requestUrl = "http://api.flickr.com/services/rest/?method={0}&api_key={1}&api_sig={2}";
-            string sigBase = "{0}api_key{1}api_token{2}method{3}";
+            string requestUrl = "http://api.flickr.com/services/rest/?method={0}&api_key={1}&auth_token={2}&api_sig={3}";
+            string sigBase = "{0}api_key{1}auth_token{2}method{3}";
 
             MD5CryptoServiceProvider md5CryptoService = new MD5CryptoServiceProvider();
             var sb = new StringBuilder();
@@ -166,7 +165,7 @@ namespace OAuth.Web
             foreach (byte b in bytes)
                 sb.Append(String.Format("{0:x2}", b));
 
-            return String.Format(requestUrl, Method, ConsumerKey, sb.ToString());
+            return String.Format(requestUrl, Method, ConsumerKey, Token, sb.ToString());
         }
     }
 }

@@ -91,10 +91,10 @@ namespace OAuth.Web
                     _oauthDataRepository.TokenSecret = qscoll["oauth_token_secret"];
                     
                 }
-                catch (WebException webEx)
+                catch (WebException webEx) when (webEx.Response != null)
                 {
-                    // A WebException with no response, such as a DNS failure, leaves response null
-                    // here, so the next line throws.
+                    // A WebException with no response, such as a DNS failure, is wrapped by the
+                    // generic catch below.
                     response = webEx.Response as HttpWebResponse;
                     reader = new StreamReader(response.GetResponseStream());
                     responseText = reader.ReadToEnd();
@@ -114,9 +114,9 @@ namespace OAuth.Web
             }
             finally
             {
-                // If no response was ever received, response is still null and this line throws
-                // instead.
-                response.Close();
+                // If no response was ever received, response is still null.
+                if (response != null)
+                    response.Close();
             }
             response = null;
             request = null;
@@ -160,7 +160,7 @@ namespace OAuth.Web
                     _oauthDataRepository.Token = OAuthUtility.UrlEncode(qscoll["oauth_token"]);
                     _oauthDataRepository.TokenSecret = qscoll["oauth_token_secret"];
                 }
-                catch (WebException webEx)
+                catch (WebException webEx) when (webEx.Response != null)
                 {
                     response = webEx.Response as HttpWebResponse;
                     reader = new StreamReader(response.GetResponseStream());
@@ -178,7 +178,8 @@ namespace OAuth.Web
             }
             finally
             {
-                response.Close();
+                if (response != null)
+                    response.Close();
             }
             response = null;
             request = null;
@@ -212,7 +213,7 @@ namespace OAuth.Web
                     responseText = reader.ReadToEnd();
                     reader.Close();
                 }
-                catch (WebException webEx)
+                catch (WebException webEx) when (webEx.Response != null)
                 {
                     response = webEx.Response as HttpWebResponse;
                     reader = new StreamReader(response.GetResponseStream());
@@ -230,7 +231,8 @@ namespace OAuth.Web
             }
             finally
             {
-                response.Close();
+                if (response != null)
+                    response.Close();
             }
             response = null;
             request = null;

@@ -29,7 +29,8 @@ namespace OAuth.Web
 				{
 					if (!string.IsNullOrEmpty(context.Request.QueryString["oauth_token"]) && !string.IsNullOrEmpty(context.Request.QueryString["oauth_verifier"]))
 					{
-						_oauth.ObtainVerifier(context.Request.QueryString["oauth_token"], context.Request.QueryString["oauth_token_secret"], context.Request.QueryString["oauth_verifier"]);
+						// The request token and secret of this session are kept; only the verifier comes from the callback.
+						_oauth.ObtainVerifier(string.Empty, string.Empty, context.Request.QueryString["oauth_verifier"]);
 						_oauth.ObtainAccessToken();
 						context.Response.Redirect(_section.OAuthUserAcceptedHandler, false);
 					}

@@ -65,7 +65,7 @@ namespace OAuth.Web
 				_oauthDataRepository.Token = _respData["oauth_token"];
 				_oauthDataRepository.TokenSecret = _respData["oauth_token_secret"];
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -82,7 +82,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;
@@ -121,7 +122,7 @@ namespace OAuth.Web
 				_oauthDataRepository.ScreenName = _respData["screen_name"];
 
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -138,7 +139,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;
@@ -165,7 +167,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -182,7 +184,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;

@@ -65,7 +65,7 @@ namespace OAuth.Web
 				_oauthDataRepository.Token = _respData["oauth_token"];
 				_oauthDataRepository.TokenSecret = _respData["oauth_token_secret"];
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -82,7 +82,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;
@@ -123,7 +124,7 @@ namespace OAuth.Web
 				_oauthDataRepository.YahooGUID = _respData["xoauth_yahoo_guid"];
 				_oauthDataRepository.ObtainAccessTokenDate = System.DateTime.Now;
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -140,7 +141,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;
@@ -167,7 +169,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -184,7 +186,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;
@@ -213,7 +216,7 @@ namespace OAuth.Web
 				_result = _reader.ReadToEnd();
 				_reader.Close();
 			}
-			catch (WebException wex)
+			catch (WebException wex) when (wex.Response != null)
 			{
 				_resp = wex.Response as HttpWebResponse;
 				StreamReader _reader = new StreamReader(_resp.GetResponseStream());
@@ -230,7 +233,8 @@ namespace OAuth.Web
 			}
 			finally
 			{
-				_resp.Close();
+				if (_resp != null)
+					_resp.Close();
 			}
 
 			_resp = null;

@@ -278,20 +278,24 @@ namespace OAuth
             else
                 Doc.LoadXml("<tokens></tokens>");
             // Add Record
-            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "']");
-            // There is at most one token element per provider type. Every lookup selects by the
-            // provider attribute alone, so a later save for any user replaces the earlier values.
+            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "' and @userID='" + UserID + "']");
+            // There is at most one token element per user and provider type. Every lookup selects
+            // by both attributes, so a later save replaces only that user's earlier values.
+            XmlNode AttrTokenUserID = null;
             XmlNode AttrTokenProvider = null;
             XmlNode AttrTokenProviderUserID = null;
             XmlNode AttrTokenValue = null;
             XmlNode AttrTokenSecret = null;
             XmlNode AttrTokenExpireDate = null;
-            // When no record exists, a new element is built with all five attributes. This keeps
+            // When no record exists, a new element is built with all six attributes. This keeps
             // the update branch's precondition that every attribute is present.
             if (SingleToken == null)
             {
                 // Add
                 SingleToken = Doc.CreateNode(XmlNodeType.Element, "token", null);
+                AttrTokenUserID = Doc.CreateNode(XmlNodeType.Attribute, "userID", null);
+                AttrTokenUserID.Value = UserID;
+                SingleToken.Attributes.SetNamedItem(AttrTokenUserID);
                 AttrTokenProvider = Doc.CreateNode(XmlNodeType.Attribute, "provider", null);
                 AttrTokenProviderUserID = Doc.CreateNode(XmlNodeType.Attribute, "providerUserID", null);
                 AttrTokenValue = Doc.CreateNode(XmlNodeType.Attribute, "tokenValue", null);
@@ -356,7 +360,7 @@ namespace OAuth
             }
             Doc.Load(Environment.CurrentDirectory + "\\" + AccessTokensFileName);
 
-            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "']");
+            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "' and @userID='" + UserID + "']");
             if (SingleToken == null)
             {
                 Doc = null;
@@ -404,7 +408,7 @@ namespace OAuth
             }
             Doc.Load(Environment.CurrentDirectory + "\\" + AccessTokensFileName);
 
-            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "']");
+            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "' and @userID='" + UserID + "']");
             if (SingleToken == null)
             {
                 Doc = null;
@@ -437,7 +441,7 @@ namespace OAuth
             }
             Doc.Load(Environment.CurrentDirectory + "\\" + AccessTokensFileName);
 
-            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "']");
+            XmlNode SingleToken = Doc.DocumentElement.SelectSingleNode("//tokens/token[@provider='" + ProviderType + "' and @userID='" + UserID + "']");
             Boolean LoReturn = false;
             if (SingleToken == null)
             {
@@ -604,7 +608,7 @@ namespace OAuth
                 bw.Close();
 
             }
-            catch (System.Net.WebException e)
+            catch (System.Net.WebException e) when (e.Response != null)
             {
                 // For HTTP error statuses the WebException still carries the server's response,
                 // and its body is read into the thrown exception.
@@ -623,7 +627,8 @@ namespace OAuth
             }
             finally
             {
-                HttpRes.Close();   
+                if (HttpRes != null)
+                    HttpRes.Close();
             }
             #endregion
 
@@ -663,12 +668,28 @@ namespace OAuth
             if (Method.ToUpper() != "GET")
                 return HttpReq.BeginGetRequestStream(delegate (IAsyncResult arGetRequestStream) {
                     // Http Data: POST
-                    System.IO.Stream PostDataStream = (arGetRequestStream.AsyncState as System.Net.HttpWebRequest).EndGetRequestStream(arGetRequestStream);
-                    if (HttpData != null && HttpData.Length > 0)
+                    System.IO.Stream PostDataStream = null;
+                    try
                     {
-                        PostDataStream.Write(HttpData, 0, HttpData.Length);
-                        PostDataStream.Close();
+                        PostDataStream = (arGetRequestStream.AsyncState as System.Net.HttpWebRequest).EndGetRequestStream(arGetRequestStream);
                     }
+                    catch (Exception ex)
+                    {
+                        // No connection: reported like the other failures that are not HTTP errors.
+                        if (HttpRequestCompleted != null)
+                            HttpRequestCompleted(this, new OAuthHttpRequestEventArgs
+                            {
+                                HttpState = System.Net.HttpStatusCode.NotFound,
+                                ResponseData = null,
+                                HttpErrorMessage = ex.Message,
+                                HttpErrorResponseData = ex.StackTrace
+                            });
+                        return;
+                    }
+                    // The stream is closed with or without data, so the request can complete.
+                    if (HttpData != null && HttpData.Length > 0)
+                        PostDataStream.Write(HttpData, 0, HttpData.Length);
+                    PostDataStream.Close();
 
                     // HttpReq is passed as the async state. The callbacks read the request back
                     // from AsyncState to call the End methods.
@@ -706,7 +727,7 @@ namespace OAuth
                                 if (HttpRequestCompleted != null)
                                     HttpRequestCompleted(this, e);
                             }
-                            catch (System.Net.WebException ex)
+                            catch (System.Net.WebException ex) when (ex.Response != null)
                             {
                                 HttpRes = ex.Response as System.Net.HttpWebResponse;
                                 System.IO.StreamReader sr = new System.IO.StreamReader(HttpRes.GetResponseStream());
@@ -743,7 +764,8 @@ namespace OAuth
                             }
                             finally
                             {
-                                HttpRes.Close();
+                                if (HttpRes != null)
+                                    HttpRes.Close();
                             }
                             HttpRes = null;
                             HttpReq = null;
@@ -779,7 +801,7 @@ namespace OAuth
                                 if (HttpRequestCompleted != null)
                                     HttpRequestCompleted(this, e);
                             }
-                            catch (System.Net.WebException ex)
+                            catch (System.Net.WebException ex) when (ex.Response != null)
                             {
                                 HttpRes = ex.Response as System.Net.HttpWebResponse;
                                 System.IO.StreamReader sr = new System.IO.StreamReader(HttpRes.GetResponseStream());
@@ -809,7 +831,8 @@ namespace OAuth
                             }
                             finally
                             {
-                                HttpRes.Close();
+                                if (HttpRes != null)
+                                    HttpRes.Close();
                             }
                             HttpRes = null;
                             HttpReq = null;

@@ -239,8 +239,9 @@ class Handler(BaseHTTPRequestHandler):
         redirect_uri = query.get("redirect_uri")
         if not query.get("client_id") or not redirect_uri:
             return self.reply(400, "client_id and redirect_uri are required")
+        state = {"state": query["state"]} if "state" in query else {}
         if "deny" in query:
-            return self.redirect(with_query(redirect_uri, {"error": "access_denied", "error_description": "The user denied access"}))
+            return self.redirect(with_query(redirect_uri, dict({"error": "access_denied", "error_description": "The user denied access"}, **state)))
         user = new_user(query.get("name"))
         if query.get("response_type") == "token" or query.get("type") == "user_agent":
             token = "bt" + secrets.token_hex(8)
@@ -248,7 +249,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.redirect(with_query(redirect_uri, {"access_token": token, "expires_in": "3600"}, "#"))
         code = "cd" + secrets.token_hex(8)
         CODES[code] = user
-        self.redirect(with_query(redirect_uri, {"code": code}))
+        self.redirect(with_query(redirect_uri, dict({"code": code}, **state)))
 
     def v2_token(self, host, query):
         with LOCK:
