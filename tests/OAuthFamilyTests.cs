@@ -51,6 +51,16 @@ namespace Security.Tests
                 later.DeleteAccessToken("1111");
                 Assert.False(later.IsAccessTokenValid("1111"));
 
+                // Each user keeps a token of its own for the same provider.
+                context.Provider.LoadAccessToken("at-of-2222", "secret");
+                context.PersistAccessToken("2222");
+                context.Provider.LoadAccessToken("at-stored", "secret");
+                context.PersistAccessToken("1111");
+                later.LoadAccessToken("2222");
+                Assert.Equal("at-of-2222", later.Provider.GetDataRepository().Token);
+                later.LoadAccessToken("1111");
+                Assert.Equal("at-stored", later.Provider.GetDataRepository().Token);
+
                 context.Provider.GetDataRepository().ExpireDate = DateTime.Now.AddMinutes(-1);
                 context.PersistAccessToken("1111");
                 Assert.False(later.IsAccessTokenValid("1111"));
@@ -109,6 +119,25 @@ namespace Security.Tests
                 string wrong = "http://127.0.0.1:8009/OAuthVerifyHandler.do?oauth_token=" + context.Provider.GetDataRepository().Token + "&oauth_verifier=1";
                 Assert.EndsWith("Denied.aspx", StandIn.Redirect(() => new OAuthVerifiyHandler().ProcessRequest(HttpContext.Current), wrong));
                 Assert.StartsWith("ERROR_OAUTH_UNAUTHORIZED;", (string)StandIn.Session["OAuthUserDeniedMessage"]);
+
+                // A callback with the token and verifier of another sign-in does not replace this session's request token.
+                OAuth.Web.OAuthContext other = null;
+                string otherBack = StandIn.Open(StandIn.Redirect(() => { other = new OAuth.Web.OAuthContext("Twitter"); other.ObtainRequestToken(); other.ObtainVerifier(); }));
+                StandIn.Redirect(() => { context = new OAuth.Web.OAuthContext("Twitter"); context.ObtainRequestToken(); });
+                Assert.EndsWith("Denied.aspx", StandIn.Redirect(() => new OAuthVerifiyHandler().ProcessRequest(HttpContext.Current), otherBack));
+                Assert.StartsWith("rt", context.Provider.GetDataRepository().Token);
+            });
+        }
+
+        [Fact]
+        public void AConnectionClosedWithoutAnAnswerIsAnOAuthException()
+        {
+            StandIn.InDomain("OAuth.config", () =>
+            {
+                StandIn.Open("http://stand-in/refuse?host=www.google.com&status=0");
+                OAuthException error = Assert.Throws<OAuthException>(() => StandIn.Redirect(() => new OAuth.Web.OAuthContext("GoogleAccount").ObtainRequestToken()));
+                Assert.Equal("ERROR_EXCEPION_OCCURRED", error.Message);
+                Assert.IsType<WebException>(error.InnerException);
             });
         }
 
@@ -189,6 +218,14 @@ namespace Security.Tests
             for (int i = 0; i < 100 && answers.Count < 2; i++) Thread.Sleep(100);
             Assert.Contains(answers, e => e.HttpState == HttpStatusCode.OK && Encoding.UTF8.GetString(e.ResponseData).StartsWith("oauth_token=rt"));
             Assert.Contains(answers, e => e.HttpState == HttpStatusCode.Unauthorized && e.HttpErrorResponseData == "oauth_problem=token_rejected");
+
+            // A connection that can't be made: an OAuthException, or an answer of the generic kind.
+            Assert.IsType<WebException>(Assert.Throws<OAuthException>(() => service.MakeHttpRequest("GET", "http://127.0.0.1:1/", headers, null)).InnerException);
+            answers.Clear();
+            service.MakeHttpRequestAsync("POST", "http://127.0.0.1:1/", headers, Encoding.UTF8.GetBytes("x=1"));
+            service.MakeHttpRequestAsync("GET", "http://127.0.0.1:1/", headers, null);
+            for (int i = 0; i < 100 && answers.Count < 2; i++) Thread.Sleep(100);
+            Assert.Equal(2, answers.Count(e => e.HttpState == HttpStatusCode.NotFound && e.ResponseData == null));
         }
         #endregion
     }

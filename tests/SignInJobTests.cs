@@ -100,6 +100,10 @@ namespace Security.Tests
         #endregion
 
         #region Desktop OAuth 2.0
+        /// <summary>A form value with the characters that delimit a form, and the stand-in's echo of it.</summary>
+        private const string Message = "fish & chips = 1+1";
+        private const string Posted = "{\"message\": \"" + Message + "\"}";
+
         private static void SignInWithFinalUrl(OAuthDesktopClientV2 Client, Func<string, string> FinalUrl, Action SignIn = null)
         {
             StandIn.WithConsent(SignIn ?? Client.VerifyAuthentication, form =>
@@ -120,6 +124,7 @@ namespace Security.Tests
                 Assert.StartsWith("bt", client.Token);
                 Assert.InRange(client.TokenExpireDate, DateTime.Now.AddMinutes(59), DateTime.Now.AddMinutes(61));
                 Assert.Equal("jane.doe@example.com", client.LoadProfile()["email"]);
+                Assert.Equal(Posted, System.Text.Encoding.UTF8.GetString(client.Invoke("https://graph.facebook.com/me/feed?fields=message", "POST", new NameValueCollection { { "message", Message } })));
             }
 
             Desktop.FacebookClient refused = new Desktop.FacebookClient("key", "secret", "email");
@@ -167,6 +172,8 @@ namespace Security.Tests
                 : (OAuthWebClientV1)Activator.CreateInstance(ClientType, "http://127.0.0.1:8005/OAuthVerify.ashx", "key", "secret");
             SignInOnTheWeb(client);
             Assert.StartsWith("at", client.Token);
+            if (client is Web.YahooClient)
+                Assert.InRange(((Web.YahooClient)client).ExpireDate, DateTime.Now.AddMinutes(59), DateTime.Now.AddMinutes(61));
             NameValueCollection profile = client.LoadProfile();
             Assert.False(string.IsNullOrEmpty(profile["id"]));
             Assert.Contains("Jane", profile["name"]);
@@ -183,6 +190,52 @@ namespace Security.Tests
             StandIn.Redirect(() => client.EndAuthentication(HttpUtility.ParseQueryString(new Uri(back).Query)["code"]), back);
             Assert.StartsWith("bt", client.Token);
             Assert.Equal("jane.doe@example.com", client.LoadProfile()["email"]);
+            Assert.Equal(Posted, System.Text.Encoding.UTF8.GetString(client.Invoke("https://graph.facebook.com/me/feed?fields=message", "POST", new NameValueCollection { { "message", Message } })));
+
+            // A callback that another browser opens (without this browser's state) is refused.
+            back = StandIn.Open(StandIn.Redirect(client.BeginAuthentication));
+            StandIn.Cookies.Clear();
+            OAuthUnauthorizedException refused = Assert.Throws<OAuthUnauthorizedException>(() => StandIn.Redirect(() => client.EndAuthentication(HttpUtility.ParseQueryString(new Uri(back).Query)["code"]), back));
+            Assert.Equal("ERROR_OAUTH_STATE_MISMATCH", refused.Message);
+        }
+
+        [Fact]
+        public void FacebookProfileWithoutTheEmailScopeHasIdAndName()
+        {
+            Web.FacebookClient client = new Web.FacebookClient(OAuthWebFactory.CreateProviderForOAuthV2("facebook").ServiceProvider, "http://127.0.0.1:8005/OAuthVerify.ashx", "key", "secret", "user_about_me");
+            string back = StandIn.Open(StandIn.Redirect(client.BeginAuthentication));
+            StandIn.Redirect(() => client.EndAuthentication(HttpUtility.ParseQueryString(new Uri(back).Query)["code"]), back);
+            NameValueCollection profile = client.LoadProfile();
+            Assert.Equal("Jane Doe", profile["name"]);
+            Assert.Null(profile["email"]);
+        }
+
+        [Fact]
+        public void RequestTokenSignsATemplateScopeOnceAndTheCallbackComesBackWhole()
+        {
+            string callback = "http://127.0.0.1:8005/OAuthVerify.ashx?site=a&lang=en";
+            Web.YahooClient client = new Web.YahooClient(new OAuthV1ServiceProviderDescription(typeof(Web.YahooClient), OAuthSignatureMethods.HMACSHA1,
+                "https://www.google.com/accounts/OAuthGetRequestToken?scope={0}", "https://www.google.com/accounts/OAuthAuthorizeToken",
+                "https://www.google.com/accounts/OAuthGetAccessToken", null), callback, "key", "secret", "http://gdata.youtube.com");
+            string authorize = StandIn.Redirect(client.BeginAuthentication);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(client.LastOAuthBaseString, "scope%3D"));
+            Assert.Contains("%26scope%3Dhttp%253A%252F%252Fgdata.youtube.com", client.LastOAuthBaseString);
+            Assert.StartsWith(callback + "&oauth_token=", StandIn.Open(authorize));
+        }
+
+        [Fact]
+        public void GoogleClientsBuiltFromADescriptionSignTheirScope()
+        {
+            const string scope = "https://www.googleapis.com/auth/userinfo.email";
+            Desktop.GoogleClient desktop = new Desktop.GoogleClient(new EasyOAuth.Providers.ServiceProviders.GoogleServiceProvider(scope), "key", "secret", scope);
+            SignInWithPin(desktop);
+            Web.GoogleClient web = new Web.GoogleClient(new EasyOAuth.Providers.ServiceProviders.GoogleServiceProvider(scope), "http://127.0.0.1:8005/OAuthVerify.ashx", "key", "secret", scope);
+            SignInOnTheWeb(web);
+            foreach (OAuthWebClientV1 client in new OAuthWebClientV1[] { desktop, web })
+            {
+                Assert.StartsWith("at", client.Token);
+                Assert.Contains("%26scope%3D" + OAuthUtility.UrlEncode(OAuthUtility.UrlEncode(scope)), client.LastOAuthBaseString);
+            }
         }
 
         [Fact]
@@ -193,7 +246,10 @@ namespace Security.Tests
             Desktop.PlurkClient desktop = new Desktop.PlurkClient("key", "secret");
             SignInWithPin(desktop);
             Assert.Contains("\"plurks\"", desktop.GetPlurks());
-            Assert.Contains("\"content\": \"hello there\"", desktop.PostPlurk("hello there", "says"));
+            Assert.Contains("\"content\": \"" + Message + "\"", desktop.PostPlurk(Message, "says"));
+            // The form's parameters are signed, encoded once, in their place among the others.
+            Assert.Contains("&content%3Dfish%2520%2526%2520chips%2520%253D%25201%252B1%26oauth_consumer_key%3D", desktop.LastOAuthBaseString);
+            Assert.EndsWith("%26qualifier%3Dsays", desktop.LastOAuthBaseString);
         }
         #endregion
 
@@ -242,6 +298,19 @@ namespace Security.Tests
             Assert.True(done.WaitOne(10000));
             Assert.Equal(System.Net.HttpStatusCode.Unauthorized, completed.HttpState);
             Assert.Equal("oauth_problem=token_rejected", completed.HttpErrorResponseData);
+
+            // GET data goes into the query; a connection that can't be made is reported, for GET and POST.
+            done.Reset();
+            service.MakeHttpRequestAsync("GET", "http://api.flickr.com/services/rest/", new System.Collections.Generic.Dictionary<string, string>(), System.Text.Encoding.UTF8.GetBytes("method=flickr.auth.getFrob&api_key=k&api_sig=s"));
+            Assert.True(done.WaitOne(10000));
+            Assert.StartsWith("<rsp stat=\"ok\"><frob>", System.Text.Encoding.UTF8.GetString(completed.ResponseData));
+            foreach (string method in new[] { "GET", "POST" })
+            {
+                done.Reset();
+                service.MakeHttpRequestAsync(method, "http://127.0.0.1:1/", new System.Collections.Generic.Dictionary<string, string>(), System.Text.Encoding.UTF8.GetBytes("x=1"));
+                Assert.True(done.WaitOne(10000));
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, completed.HttpState);
+            }
         }
         #endregion
     }

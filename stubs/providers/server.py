@@ -10,7 +10,9 @@ from a local CA. It keeps the tokens, verifiers and codes it issued and refuses 
 that carries one it did not issue, or no oauth_signature or consumer key; signatures are not
 recomputed. Each request token is logged with its PIN. A request to
 http://stand-in/refuse?host=H&status=S (through the proxy; S is 401 unless given) makes it refuse
-the next request token at host H with that HTTP status, as a provider that refuses the consumer.
+the next request token at host H with that HTTP status, as a provider that refuses the consumer;
+status 0 closes the connection with no answer. An OAuth 2.0 call that posts a form gets the form
+back as JSON; a Facebook user who did not grant the "email" scope has no e-mail in the profile.
 """
 import json, os, secrets, ssl, sys, threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -75,7 +77,7 @@ def v1_profile(host, path, user):
 
 def v2_profile(host, path, user):
     if (host, path) == ("graph.facebook.com", "/me"):
-        return json.dumps({"id": user["id"], "name": user["name"], "email": user["email"]})
+        return json.dumps({key: user[key] for key in ("id", "name", "email") if key in user})
     if (host, path) == ("apis.live.net", "/v5.0/me"):
         return json.dumps({"id": user["id"], "name": user["name"], "emails": {"preferred": user["email"]}})
     return None
@@ -170,6 +172,8 @@ class Handler(BaseHTTPRequestHandler):
             user = BEARERS.get(query["access_token"])
             if user is None:
                 return self.refuse("token_rejected")
+            if body:
+                return self.reply(200, json.dumps(dict(parse_qsl(body))), "application/json")
             answer = v2_profile(host, url.path, user)
             return self.reply(200, answer, "application/json") if answer else self.reply(404, "no such call")
         oauth = oauth_header(self.headers)
@@ -190,7 +194,11 @@ class Handler(BaseHTTPRequestHandler):
     def v1_request_token(self):
         oauth = oauth_header(self.headers)
         if self.host in REFUSE:
-            return self.reply(REFUSE.pop(self.host), "oauth_problem=consumer_key_refused")
+            status = REFUSE.pop(self.host)
+            if status == 0:
+                self.close_connection = True
+                return
+            return self.reply(status, "oauth_problem=consumer_key_refused")
         if not oauth.get("oauth_consumer_key") or not oauth.get("oauth_signature"):
             return self.refuse("parameter_absent")
         token, secret = "rt" + secrets.token_hex(8), secrets.token_hex(12)
@@ -243,6 +251,8 @@ class Handler(BaseHTTPRequestHandler):
         if "deny" in query:
             return self.redirect(with_query(redirect_uri, dict({"error": "access_denied", "error_description": "The user denied access"}, **state)))
         user = new_user(query.get("name"))
+        if "graph.facebook.com" == self.host and "email" not in query.get("scope", "").split(","):
+            user = {key: value for key, value in user.items() if key != "email"}
         if query.get("response_type") == "token" or query.get("type") == "user_agent":
             token = "bt" + secrets.token_hex(8)
             BEARERS[token] = user
