@@ -130,7 +130,7 @@ namespace Security.Tests
             Press(Client, "__EVENTTARGET=cmdLoginByTwitter");
             string added = File.ReadAllText(log).Substring(before.Length);
             Assert.StartsWith("============================", added);
-            Assert.Contains("Exception : System.Web.HttpUnhandledException", added);
+            Assert.Contains("Exception : EasyOAuth.Core.OAuthNetworkException", added);
         }
         #endregion
     }

@@ -31,8 +31,14 @@ namespace EasyOAuth.WebUtility
             commd.Parameters.AddWithValue("@configname", OAuthConfigurationName);
 
             oCon.Open();
-            commd.ExecuteNonQuery();
-            oCon.Close();
+            try
+            {
+                commd.ExecuteNonQuery();
+            }
+            finally
+            {
+                oCon.Close();
+            }
 
             //destroy
             oCon = null;
@@ -51,8 +57,14 @@ namespace EasyOAuth.WebUtility
             commd.Parameters.AddWithValue("@token", AccessToken);
 
             oCon.Open();
-            commd.ExecuteNonQuery();
-            oCon.Close();
+            try
+            {
+                commd.ExecuteNonQuery();
+            }
+            finally
+            {
+                oCon.Close();
+            }
 
             //destroy
             oCon = null;
@@ -70,8 +82,14 @@ namespace EasyOAuth.WebUtility
             commd.Parameters.AddWithValue("@ipaddr", IPAddress);
 
             oCon.Open();
-            commd.ExecuteNonQuery();
-            oCon.Close();
+            try
+            {
+                commd.ExecuteNonQuery();
+            }
+            finally
+            {
+                oCon.Close();
+            }
 
             //destroy
             oCon = null;

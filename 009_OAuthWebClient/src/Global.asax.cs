@@ -29,34 +29,38 @@ namespace OAuth.WebClient
 
         protected void Application_Error(object sender, EventArgs e)
         {
+            // A page wraps what it throws in HttpUnhandledException; the OAuth details are inside.
+            Exception error = Server.GetLastError();
+            if (error is HttpUnhandledException && error.InnerException != null)
+                error = error.InnerException;
             FileStream fs = new FileStream(Server.MapPath("/OAuthError.txt"), FileMode.Append, FileAccess.Write);
             StreamWriter wr = new StreamWriter(fs);
 
-            if (Server.GetLastError() is OAuthUnauthorizedException)
+            if (error is OAuthUnauthorizedException)
             {
                 wr.WriteLine("============================");
-                wr.WriteLine("Exception : " + Server.GetLastError().GetType().FullName);
-                wr.WriteLine("Message: " + (Server.GetLastError() as OAuthUnauthorizedException).Message);
-                wr.WriteLine("base string: " + (Server.GetLastError() as OAuthUnauthorizedException).SignatureBaseString);
-                wr.WriteLine("signature: " + (Server.GetLastError() as OAuthUnauthorizedException).Signature);
-                wr.WriteLine("Authorization Header: " + (Server.GetLastError() as OAuthUnauthorizedException).AuthorizationHeader);
+                wr.WriteLine("Exception : " + error.GetType().FullName);
+                wr.WriteLine("Message: " + (error as OAuthUnauthorizedException).Message);
+                wr.WriteLine("base string: " + (error as OAuthUnauthorizedException).SignatureBaseString);
+                wr.WriteLine("signature: " + (error as OAuthUnauthorizedException).Signature);
+                wr.WriteLine("Authorization Header: " + (error as OAuthUnauthorizedException).AuthorizationHeader);
                 wr.WriteLine("Response Data : ");
-                wr.WriteLine((Server.GetLastError() as OAuthUnauthorizedException).ResponseDataString);
+                wr.WriteLine((error as OAuthUnauthorizedException).ResponseDataString);
             }
-            else if (Server.GetLastError() is OAuthNetworkException)
+            else if (error is OAuthNetworkException)
             {
                 wr.WriteLine("============================");
-                wr.WriteLine("Exception : " + Server.GetLastError().GetType().FullName);
-                wr.WriteLine("Message: " + Server.GetLastError().Message);
-                wr.WriteLine("URL: " + (Server.GetLastError() as OAuthNetworkException).Url);
+                wr.WriteLine("Exception : " + error.GetType().FullName);
+                wr.WriteLine("Message: " + error.Message);
+                wr.WriteLine("URL: " + (error as OAuthNetworkException).Url);
                 wr.WriteLine("Response Data : ");
-                wr.WriteLine((Server.GetLastError() as OAuthNetworkException).ResponseDataString);
+                wr.WriteLine((error as OAuthNetworkException).ResponseDataString);
             }
             else
             {
                 wr.WriteLine("============================");
-                wr.WriteLine("Exception : " + Server.GetLastError().GetType().FullName);
-                wr.WriteLine("Message: " + Server.GetLastError().Message);
+                wr.WriteLine("Exception : " + error.GetType().FullName);
+                wr.WriteLine("Message: " + error.Message);
             }
             wr.Flush();
             wr.Close();
