@@ -126,6 +126,12 @@ namespace Security.Tests
                 StandIn.Redirect(() => { context = new OAuth.Web.OAuthContext("Twitter"); context.ObtainRequestToken(); });
                 Assert.EndsWith("Denied.aspx", StandIn.Redirect(() => new OAuthVerifiyHandler().ProcessRequest(HttpContext.Current), otherBack));
                 Assert.StartsWith("rt", context.Provider.GetDataRepository().Token);
+
+                // An OAuth 2.0 code that comes back with the state of another consent redirect is refused.
+                string facebookBack = StandIn.Open(StandIn.Redirect(() => new OAuth.Web.OAuthContext("Facebook").ObtainVerifier()));
+                StandIn.Redirect(() => new OAuth.Web.OAuthContext("Facebook").ObtainVerifier());
+                Assert.EndsWith("Denied.aspx", StandIn.Redirect(() => new OAuthVerifiyHandler().ProcessRequest(HttpContext.Current), facebookBack));
+                Assert.StartsWith("ERROR_OAUTH_STATE_MISMATCH;", (string)StandIn.Session["OAuthUserDeniedMessage"]);
             });
         }
 

@@ -13,6 +13,8 @@ namespace OAuth.Web
 		private string _consentUrl = null;
 		private string _requestTokenUrl = null;
 		private string _requestAccessTokenUrl = null;
+		// The random state of the last consent redirect; the callback must bring it back.
+		private string _state = null;
 
 		public OAuthDataRepository GetDataRepository()
 		{
@@ -49,7 +51,11 @@ namespace OAuth.Web
 
 		public void ObtainVerifier()
 		{
-			HttpContext.Current.Response.Redirect(string.Format(_consentUrl, _oauthDataRepository.ConsumerKey, _oauthDataRepository.Callback, _oauthDataRepository.Scope));
+			byte[] stateBytes = new byte[16];
+			using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
+				random.GetBytes(stateBytes);
+			_state = BitConverter.ToString(stateBytes).Replace("-", string.Empty);
+			HttpContext.Current.Response.Redirect(string.Format(_consentUrl, _oauthDataRepository.ConsumerKey, _oauthDataRepository.Callback, _oauthDataRepository.Scope) + "&state=" + _state);
 		}
 
 		public void ObtainAccessToken()
@@ -146,6 +152,8 @@ namespace OAuth.Web
 
 		public void ObtainVerifier(string Token, string TokenSecret, string Verifier)
 		{
+			if (_state == null || HttpContext.Current.Request.QueryString["state"] != _state)
+				throw new OAuthUnauthorizedException("ERROR_OAUTH_STATE_MISMATCH", string.Empty, string.Empty, string.Empty, string.Empty);
 			_oauthDataRepository.Verifier = OAuthUtility.UrlEncode(Verifier);
 			if (!string.IsNullOrEmpty(Token))
 				_oauthDataRepository.Token = OAuthUtility.UrlEncode(Token);
