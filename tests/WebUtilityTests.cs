@@ -137,6 +137,12 @@ namespace Security.Tests
 
             back = Authorize(() => OAuthClientContext.Create(new Web.TwitterClient(Callback, "key", "secret")).BeginAuthentication());
             Assert.Equal("/Accepted.aspx", StandIn.Redirect(() => new OAuthVerifyHandler().ProcessRequest(HttpContext.Current), back));
+
+            // An OAuth 2.0 code with the state of another sign-in is refused on the page.
+            back = Authorize(() => OAuthClientContext.Create(OAuthWebFactory.CreateProviderForOAuthV2("facebook")).BeginAuthentication());
+            StandIn.Redirect(() => OAuthClientContext.Current.BeginAuthentication());
+            printed = StandIn.Redirect(() => new OAuthVerifyHandler().ProcessRequest(HttpContext.Current), back);
+            Assert.Contains("<p>OAuth Exception occurred.</p><p>ERROR_OAUTH_STATE_MISMATCH</p>", printed);
         }
 
         [Fact]

@@ -34,8 +34,9 @@ namespace EasyOAuth.WebUtility
             catch (OAuthException oaEx)
             {
                 context.Response.Write("<p>OAuth Exception occurred.</p>");
-                context.Response.Write("<p>" + HttpUtility.HtmlEncode(oaEx.InnerException.Message) + "</p>");
-                context.Response.Write("<p>" + HttpUtility.HtmlEncode(oaEx.InnerException.StackTrace) + "</p>");
+                // A refusal such as ERROR_OAUTH_STATE_MISMATCH has no inner exception.
+                context.Response.Write("<p>" + HttpUtility.HtmlEncode((oaEx.InnerException ?? oaEx).Message) + "</p>");
+                context.Response.Write("<p>" + HttpUtility.HtmlEncode((oaEx.InnerException ?? oaEx).StackTrace) + "</p>");
             }
 
         }
