@@ -67,10 +67,7 @@ namespace EasyOAuth.Core
         /// </summary>
         public void BeginAuthentication()
         {
-            byte[] stateBytes = new byte[16];
-            using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
-                random.GetBytes(stateBytes);
-            string state = BitConverter.ToString(stateBytes).Replace("-", string.Empty);
+            string state = OAuthUtility.GetOAuthState();
             HttpContext.Current.Response.Cookies.Add(new HttpCookie(StateCookieKey, state) { HttpOnly = true });
             HttpContext.Current.Response.Redirect(string.Format(_serviceProviderDescription.VerifierUrl, _consumerKey, _callbackUrl, _scope) + "&state=" + state);
         }

@@ -51,10 +51,7 @@ namespace OAuth.Web
 
 		public void ObtainVerifier()
 		{
-			byte[] stateBytes = new byte[16];
-			using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
-				random.GetBytes(stateBytes);
-			_state = BitConverter.ToString(stateBytes).Replace("-", string.Empty);
+			_state = OAuthUtility.GetOAuthState();
 			HttpContext.Current.Response.Redirect(string.Format(_consentUrl, _oauthDataRepository.ConsumerKey, _oauthDataRepository.Callback, _oauthDataRepository.Scope) + "&state=" + _state);
 		}
 
