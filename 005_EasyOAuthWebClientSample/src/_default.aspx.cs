@@ -32,9 +32,8 @@ namespace EasyOAuth.WebClient.Sample
 
         protected void cmdLogonWithGoogle_Click(object sender, ImageClickEventArgs e)
         {
-            // Google is built through the generic client factory and cast to OAuthWebClientV1; the
-            // cast throws InvalidCastException if the created client is not of that type.
-            OAuthClientContext context = OAuthClientContext.Create((OAuthWebClientV1)OAuthWebProviderFactory.CreateOAuthClient<Providers.Web.GoogleClient>("google"));
+            // Google is built through the generic client factory instead of OAuthWebFactory.
+            OAuthClientContext context = OAuthClientContext.Create(OAuthWebProviderFactory.CreateOAuthClient<Providers.Web.GoogleClient>("google"));
             try
             {
                 context.BeginAuthentication();

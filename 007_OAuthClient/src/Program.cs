@@ -42,7 +42,7 @@ namespace OAuthClient
                 }
 
                 string response = ctx.Provider.PerformRequest("http://gdata.youtube.com/feeds/api/videos/");
-                Console.WriteLine(response as string);
+                Console.WriteLine(response);
             }
             catch (OAuthUnauthorizedException ex)
             {

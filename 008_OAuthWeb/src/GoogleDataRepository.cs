@@ -36,7 +36,7 @@ namespace OAuth.Web
                 if (_builder.Length == 0)
                     _builder.Append(_par.Key + "=" + _par.Value);
                 else
-                    _builder.Append(",".ToString() + _par.Key + "=" + _par.Value);
+                    _builder.Append("," + _par.Key + "=" + _par.Value);
             }
 
             return _builder.ToString();
