@@ -212,8 +212,7 @@ namespace EasyOAuth.WebUtility
             string dummy1 = null, dummy2 = null;
             OAuthConfigurationHelper.GetOAuthWebConfiguration(out dummy1, out dummy2);
             
-            NameValueCollection params1 = new NameValueCollection();
-            NameValueCollection params2 = new NameValueCollection();
+            NameValueCollection errorParams = new NameValueCollection();
             
 
             HttpRequest currReq = HttpContext.Current.Request;
@@ -227,8 +226,8 @@ namespace EasyOAuth.WebUtility
             if (er.Count() > 0)
             {
                 foreach (string key in er)
-                    params1.Add(key, currReq.QueryString[key]);
-                _lastErrors = params1;
+                    errorParams.Add(key, currReq.QueryString[key]);
+                _lastErrors = errorParams;
             }
             else
             {
@@ -269,8 +268,7 @@ namespace EasyOAuth.WebUtility
 
         public void EndAuthenticationWithRedirect(string AcceptRedirectUrl, string FailedRedirectUrl)
         {
-            NameValueCollection toParams = new NameValueCollection();
-            NameValueCollection tkParams = new NameValueCollection();
+            NameValueCollection errorParams = new NameValueCollection();
             
 
             HttpRequest currReq = HttpContext.Current.Request;
@@ -284,8 +282,8 @@ namespace EasyOAuth.WebUtility
             if (er.Count() > 0)
             {
                 foreach (string key in er)
-                    toParams.Add(key, currReq.QueryString[key]);
-                _lastErrors = toParams;
+                    errorParams.Add(key, currReq.QueryString[key]);
+                _lastErrors = errorParams;
 
                 HttpContext.Current.Response.Redirect(FailedRedirectUrl);
             }
