@@ -106,22 +106,22 @@ namespace EasyOAuth.Core
         public void VerifyAuthentication()
         {
             // VerifierUrl is a format string: {0} receives the consumer key and {1} the scope.
-            using (AuthorizeConsentForm frmChat = new AuthorizeConsentForm(
+            using (AuthorizeConsentForm frmConsent = new AuthorizeConsentForm(
                     string.Format(this._serviceProviderDescription.VerifierUrl, this._consumerKey, this._scope), false))
             {
-                frmChat.DisplayConsentPrompt = "Please signin and authorize application to access specified Authorization Service, " +
+                frmConsent.DisplayConsentPrompt = "Please signin and authorize application to access specified Authorization Service, " +
                     "Authorization Service will provide an verify code, please input Verify code at below field to authorize access. " +
                     "When you see 'Success' on browser screen, please click 'Authorize' to get access token.";
 
                 // Cancelling or closing the dialog, or finishing without a token in the final URL,
                 // raises the same unauthorized exception.
-                if (frmChat.ShowDialog() == DialogResult.OK)
+                if (frmConsent.ShowDialog() == DialogResult.OK)
                 {
                     //解析重定向地址中的参数
-                    if (frmChat.FinalBrowserUrl.Contains("access_token"))
+                    if (frmConsent.FinalBrowserUrl.Contains("access_token"))
                     {
                         //解析参数授权结果，获取口令
-                        NameValueCollection parameters = HttpUtility.ParseQueryString(frmChat.FinalBrowserUrl.Substring(frmChat.FinalBrowserUrl.LastIndexOfAny(new char[] { '#', '?' }) + 1));
+                        NameValueCollection parameters = HttpUtility.ParseQueryString(frmConsent.FinalBrowserUrl.Substring(frmConsent.FinalBrowserUrl.LastIndexOfAny(new char[] { '#', '?' }) + 1));
                         // The token is read from the fragment after "#", or from the query where
                         // the URL has no fragment.
                         this._token = parameters["access_token"];

@@ -53,11 +53,11 @@ namespace EasyOAuth.Providers
         {
             // Fails the same way as the OAuth 1.0 lookup if the section is absent.
             OAuthConfigurationSection oauthSection = ConfigurationManager.GetSection("oauth.configuration") as OAuthConfigurationSection;
-            foreach (Object v1ClientConfig in oauthSection.OAuthV2ClientConfigurations)
+            foreach (Object v2ClientConfig in oauthSection.OAuthV2ClientConfigurations)
             {
-                if (v1ClientConfig is OAuthV2ConfigurationElement)
+                if (v2ClientConfig is OAuthV2ConfigurationElement)
                 {
-                    OAuthV2ConfigurationElement v2Client = v1ClientConfig as OAuthV2ConfigurationElement;
+                    OAuthV2ConfigurationElement v2Client = v2ClientConfig as OAuthV2ConfigurationElement;
                     if (v2Client.Name == ConfigurationName)
                     {
                         // The scope is always passed, even when empty, so V2 clients always need

@@ -931,17 +931,17 @@ namespace OAuth
         /// <param name="UserID">User ID</param>
         public virtual void LoadAccessToken(string UserID)
         {
-            string AToken = null, AToken2 = null, AUID = null; DateTime ExpireDate;
+            string AccessToken = null, TokenSecret = null, ProviderUserID = null; DateTime ExpireDate;
             // The store key is the provider's full type name. PersistAccessToken,
             // DeleteAccessToken and IsAccessTokenValid use the same key, so renaming or moving the
             // provider class orphans its stored tokens.
             _persistProvider.RetriveAccessToken(UserID, _oauthProvider.GetType().FullName,
-                                               out AUID, out AToken, out AToken2, out ExpireDate);
+                                               out ProviderUserID, out AccessToken, out TokenSecret, out ExpireDate);
             // Expiry is checked again here, so even a persist provider that does not enforce
             // expiry cannot load a stale pair into the OAuth provider.
             if (ExpireDate < DateTime.Now)
                 throw new OAuthException("ERROR_PERSISTED_ACCESS_TOKEN_IS_EXPIRED");
-            _oauthProvider.LoadAccessToken(AToken, AToken2);
+            _oauthProvider.LoadAccessToken(AccessToken, TokenSecret);
         }
 
         /// <summary>
